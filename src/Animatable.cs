@@ -85,7 +85,7 @@ namespace Billiards
         private object tag;
 
         public Animatable(object owner, Color lo, Color hi, Color def,
-            AnimatableMode mode, float stayDuration) 
+            AnimatableMode mode = AnimatableMode.Stay, float stayDuration = 0)
         {
             this.owner = owner;
             this.loValue = (Vector4)lo.ToVector4();
