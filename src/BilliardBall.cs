@@ -23,7 +23,7 @@ namespace Billiards
     public class BilliardBall : IDrawable, IUpdateable
     {
         private ProxyID id;
-        private Sphere body;
+        private BEPUphysics.Entities.Prefabs.Sphere body;
         private Model model;
 
         private bool visible = true;
@@ -82,7 +82,7 @@ namespace Billiards
             get { return id; }
         }
 
-        public Sphere Body
+        public BEPUphysics.Entities.Prefabs.Sphere Body
         {
             get { return body; }
         }
@@ -184,13 +184,13 @@ namespace Billiards
         /// Places the ball at its proxy position with a random orientation so numbers and stripes
         /// don't all face the same way.
         /// </summary>
-        public BilliardBall(ProxyID id, Model model, List<Sphere> pockets)
+        public BilliardBall(ProxyID id, Model model, List<BEPUphysics.Entities.Prefabs.Sphere> pockets)
         {
             Proxy proxy = BilliardGame.Instance.Proxy;
             SimParams sim = proxy.SimParams;
             float mass = GetMass(sim);
 
-            body = new Sphere(proxy.Ball[(int)id].Center,
+            body = new BEPUphysics.Entities.Prefabs.Sphere(proxy.Ball[(int)id].Center,
                 sim.BallRadius, mass);
 
             Random r = new Random();
@@ -213,7 +213,7 @@ namespace Billiards
                 new ObservableDictionary<CollisionRules,CollisionRule>();
             // Pockets are registered with no solver so a ball enters a pocket without bouncing off
             // it, while the collision event still fires.
-            foreach (Sphere s in pockets)
+            foreach (BEPUphysics.Entities.Prefabs.Sphere s in pockets)
             {
                 collisionRules.Add(s.CollisionInformation.CollisionRules, CollisionRule.NoSolver);
             }

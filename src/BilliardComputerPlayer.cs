@@ -8,9 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.UpdateableSystems;
-using BEPUphysics.PhysicsUpdater;
 
 namespace Billiards
 {
@@ -73,7 +70,7 @@ namespace Billiards
                         continue;
 
                     // The eight is only a legal target once the player's group is Eight.
-                    if (this.TurnGroup != BallGroup.Eight && (ProxyID)i == ProxyID.Eight)
+                    if (this.TurnGroup != BallGroup.Eight && (ProxyID)i == ProxyID.Ball8)
                         continue;
 
                     Vector3 ballPosition = mGame.Balls[(ProxyID)i].Body.Position;

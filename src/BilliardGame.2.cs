@@ -113,7 +113,7 @@ namespace Billiards
             {
                 foreach (Player p in Players.Values)
                 {
-                    if (p.PlayerType == PlayerType.Local && !string.IsNullOrEmpty(p.Profile.Gamertag))
+                    if (p.PlayerType == PlayerType.Human && !string.IsNullOrEmpty(p.Profile.Gamertag))
                     {
                         string activeName = this.ActiveGamertag;
                         // Gamertags are matched without regard to case by upper-casing both sides;
@@ -181,9 +181,9 @@ namespace Billiards
 
             // Proxy
             TableSize tableSize;
-            // Every table size from SixFoot up to MaxValue needs its Proxy.xml under
+            // Every table size from SixFoot up to Count needs its Proxy.xml under
             // Content/Xml/<size>; a missing file stops construction.
-            for (tableSize = TableSize.SixFoot; tableSize < TableSize.MaxValue; ++tableSize)
+            for (tableSize = TableSize.SixFoot; tableSize < TableSize.Count; ++tableSize)
             {
                 string tablePath = Path.Combine(Content.RootDirectory, Path.Combine("Xml", Path.Combine(
                     tableSize.ToString(), "Proxy.xml")));
@@ -207,7 +207,7 @@ namespace Billiards
 
             bedBoundary = new Rectangle();
             gameConfigurationField = new GameConfiguration(GameRuleType.EightBall, PlayerIndex.One,
-                GameDifficulty.Normal);
+                GameDifficulty.Medium);
 
             ruleTurnStatusField = new RuleTurnStatus();
             // PlayerIndex.Four marks that no player is visiting yet, the same meaning as in
@@ -266,7 +266,7 @@ namespace Billiards
 
             // Setup table related models:
             TableSize tableSize;
-            for (tableSize = TableSize.SixFoot; tableSize < TableSize.MaxValue; ++tableSize)
+            for (tableSize = TableSize.SixFoot; tableSize < TableSize.Count; ++tableSize)
             {
                 string basePath = Path.Combine("Models", tableSize.ToString());
                 bedModels.Add(tableSize, Content.Load<Model>(Path.Combine(basePath, "Bed")));
@@ -314,7 +314,7 @@ namespace Billiards
             {
                 // Sound is a separate class component:
                 for (SoundType soundEffectType = SoundType.Chalking;
-                    soundEffectType < SoundType.MaxValue; ++soundEffectType)
+                    soundEffectType < SoundType.Count; ++soundEffectType)
                 {
                     string assetName = "Audios\\" + soundEffectType;
                     SoundEffect soundEffect = Content.Load<SoundEffect>(assetName);
@@ -331,7 +331,7 @@ namespace Billiards
                 return;
             }
             this.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
-            if (player.PlayerType == PlayerType.Local)
+            if (player.PlayerType == PlayerType.Human)
             {
                 PreDrawShotControl();
             }
@@ -385,7 +385,7 @@ namespace Billiards
                 GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
             
-            if (player.PlayerType == PlayerType.Local)
+            if (player.PlayerType == PlayerType.Human)
             {
                 DrawShotControl();
             }
@@ -444,7 +444,7 @@ namespace Billiards
             }
         }
 
-        private void Ball_VisibleChanged(object sender, EventArgs e)
+        private void Ball_VisibleChanged(object sender, System.EventArgs e)
         {
             BilliardBall ball = sender as BilliardBall;
             // The potted bit for a ball is the inverse of its visibility, indexed by its ProxyID

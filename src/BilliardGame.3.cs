@@ -167,9 +167,9 @@ namespace Billiards
                     {
                         if (activeMenu != Menu.Off)
                         {
-                            if (activeMenu == Menu.Main)
+                            if (activeMenu == Menu.SelectItems)
                             {
-                                // Going back from the main menu shows the game selection menu.
+                                // Going back from the item selection menu shows the game selection menu.
                                 uiMenuTable[Menu.SelectGame].Visible = true;
                             }
                             else if (activeMenu == Menu.Options || activeMenu == Menu.Help || activeMenu == Menu.Credits)

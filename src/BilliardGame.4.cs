@@ -8,23 +8,17 @@ namespace Billiards
     using BEPUphysics;
     using BEPUphysics.Collidables;
     using BEPUphysics.Collidables.MobileCollidables;
-    using BEPUphysics.Constraints;
-    using BEPUphysics.Constraints.Collision;
-    using BEPUphysics.Constraints.TwoEntity.Motors;
-    using BEPUphysics.Constraints.TwoEntity.Joints;
-    using BEPUphysics.Constraints.TwoEntity.JointLimits;
     using BEPUphysics.Entities;
     using BEPUphysics.Entities.Prefabs;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
 	using Microsoft.Xna.Framework.Net;
+    using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Storage;
     using TomShane.Neoforce.Controls;
     using Billiards.Components;
     using Label = TomShane.Neoforce.Controls.Label;
-    using MessageBox = TomShane.Neoforce.Controls.MessageBox;
-    using Timer = TomShane.Neoforce.Controls.Timer;
 
     public partial class BilliardGame : TomShane.Neoforce.Controls.Application, IGame, INotifiable
     {
@@ -308,7 +302,7 @@ namespace Billiards
             // restrict the free-placement zone to the area in front of the rack.
             Vector3 whiteCenter = Balls[ProxyID.WhiteBall].Body.Position;
             Rectangle freeBoundary = boundary;
-            if (state == MatchStateType.BreakOneRack ||
+            if (state == MatchStateType.Break ||
                 (this.ItemsConfiguration.BallType == BallType.YellowAndRed && 
                 this.RuleTurnStatus.VisitPlayer ==
                 this.RuleTurnStatus.TurnPlayerIndex))
@@ -385,7 +379,7 @@ namespace Billiards
         #region Methods: Layout
         internal void ReadLayout(PacketReader reader)
         {
-            for (ProxyID ballID = ProxyID.WhiteBall; ballID <= ProxyID.Eight; ++ballID)
+            for (ProxyID ballID = ProxyID.WhiteBall; ballID <= ProxyID.Ball15; ++ballID)
             {
                 Balls[ballID].Read(reader);
             }
@@ -397,7 +391,7 @@ namespace Billiards
 
         internal void WriteLayout(PacketWriter writer)
         {
-            for (ProxyID ballID = ProxyID.WhiteBall; ballID <= ProxyID.Eight; ++ballID)
+            for (ProxyID ballID = ProxyID.WhiteBall; ballID <= ProxyID.Ball15; ++ballID)
             {
                 Balls[ballID].Write(writer);
             }
@@ -405,7 +399,7 @@ namespace Billiards
 
         public void PositionWhiteball(Camera camera, float moveX, float moveY)
         {
-            if (this.RuleTurnStatus.MatchState != MatchStateType.BreakOneRack &&
+            if (this.RuleTurnStatus.MatchState != MatchStateType.Break &&
                 this.RuleTurnStatus.Status != MatchStatusType.Foul)
             {
                 return;
@@ -436,7 +430,7 @@ namespace Billiards
             displacement += moveXDirection * moveX;
             displacement += moveYDirection * moveY;
 
-            Sphere whiteSphere = Balls[ProxyID.WhiteBall].Body;
+            BEPUphysics.Entities.Prefabs.Sphere whiteSphere = Balls[ProxyID.WhiteBall].Body;
             whiteSphere.Position += displacement;
 
             if (DetectFreeBallCollision(this.Proxy.SimParams.BallRadius, bedBoundary, this.RuleTurnStatus.MatchState) == true)
@@ -750,7 +744,7 @@ namespace Billiards
                 }
 
                 uiTitleImage.Alpha = (byte)(255 * animatable.GetVector4Value().W);
-                if (animatable.State == AnimationState.Neutral)
+                if (animatable.State == AnimationState.Idle)
                 {
                     uiTitleImage.Visible = false;
                 }
@@ -769,7 +763,7 @@ namespace Billiards
             }
             else if (e.ID == Message.CLIENT_SIGNED_IN)
             {
-                Manager.Input.ActivePlayer = (ActivePlayer)e.Param1;
+                Manager.Input.ActivePlayer = (PlayerIndex)e.Param1;
             }
         }
 

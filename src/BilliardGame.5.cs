@@ -345,6 +345,10 @@ namespace Billiards
         /// </summary>
         private void InitializeShotControls()
         {
+            // The spin radii are based on the image sizes of the spin pad and its point.
+            uiSpinRadius = base.Content.Load<Texture2D>("Textures\\Screens\\interactive_spin").Width / 2;
+            uiSpinPointRadius = base.Content.Load<Texture2D>("Textures\\Screens\\interactive_spin_point").Width / 2;
+
             // Initialize pitch control
 
             Rectangle dim = new Rectangle(0, 0, 2 * uiSpinRadius, 2 * uiSpinRadius);
@@ -536,7 +540,7 @@ namespace Billiards
             Manager.Add(uiTitleImage);
         }
 
-        private void TitleAnim_OutStarted(object sender, EventArgs e)
+        private void TitleAnim_OutStarted(object sender, System.EventArgs e)
         {
             uiTitleImage.Focused = true;
             var i = sender as Animatable;

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using TomShane.Neoforce.Controls;
-using BEPUphysics.EntityStateManagement;
 
 namespace Billiards
 {

@@ -17,16 +17,6 @@ namespace Billiards
     /// </summary>
     public partial class BilliardGame
     {
-        #region Members
-
-        private int displayWidth, displayHeight;    //keep the ScreenWidth and ScreenHeight
-
-        private Rectangle shotPitchControlRectangle = new Rectangle();
-        private ImageBox uiGamerAvatar1, uiGamerAvatar2;
-        private MainMenu uiCommonHud, uiGameHud;
-
-        #endregion //Members
-
         #region Methods
 
         #region Private

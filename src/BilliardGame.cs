@@ -35,8 +35,8 @@ namespace Billiards
         private const float safeAreaPropotion = 0.9f;
         private const uint bedTextureColorKey = 0xFFD2CC3Fu; //colour code for the table bed image
 
-        private MessageEventArgs updateEvent;
-        private Queue<MessageEventArgs> msgQueue;
+        private MessageEventArgs updateEvent = new MessageEventArgs(Message.UPDATE, 0, 0);
+        private Queue<MessageEventArgs> msgQueue = new Queue<MessageEventArgs>();
 
         private CameraController cameraController;
         private OrbitCameraController orbitCameraController;
@@ -58,7 +58,7 @@ namespace Billiards
 
         private bool notifyWhenPlayersJoinOrLeave;
 
-        private bool firstRun;
+        private bool firstRun = true;
         private bool gameCompleted;
         private bool guideShown;
         private bool topView;
@@ -71,23 +71,24 @@ namespace Billiards
 
         private double aimTimeLeft;
 
-        private Dictionary<PlayerIndex, Buttons> buttonStates;
-        private Dictionary<PlayerIndex, Buttons> lastButtonStates;
+        private Dictionary<PlayerIndex, Buttons> buttonStates = new Dictionary<PlayerIndex, Buttons>();
+        private Dictionary<PlayerIndex, Buttons> lastButtonStates = new Dictionary<PlayerIndex, Buttons>();
 
-        private Dictionary<PlayerIndex, Player> players;
-        private Dictionary<ProxyID, BilliardBall> balls;
-        private Dictionary<ProxyID, Model> pocketModels;
-        private Dictionary<TableSize, Camera> topViews;
-        private Dictionary<TableSize, Model> bedModels;
-        private Dictionary<TableSize, Model> diamondModels;
-        private Dictionary<TableSize, Model> tableModels;
-        private Dictionary<TableSize, Proxy> proxies;
+        private Dictionary<PlayerIndex, Player> players = new Dictionary<PlayerIndex, Player>();
+        private Dictionary<ProxyID, BilliardBall> balls = new Dictionary<ProxyID, BilliardBall>();
+        private Dictionary<ProxyID, Model> pocketModels = new Dictionary<ProxyID, Model>();
+        private Dictionary<TableSize, Camera> topViews = new Dictionary<TableSize, Camera>();
+        private Dictionary<TableSize, Model> bedModels = new Dictionary<TableSize, Model>();
+        private Dictionary<TableSize, Model> diamondModels = new Dictionary<TableSize, Model>();
+        private Dictionary<TableSize, Model> tableModels = new Dictionary<TableSize, Model>();
+        private Dictionary<TableSize, Proxy> proxies = new Dictionary<TableSize, Proxy>();
         private GameTime timeStep;
-        private int displayWidth;
-        private int displayHeight;
-        private List<BEPUphysics.Entities.Prefabs.Capsule> physicalCushions;
-        private List<BEPUphysics.Entities.Prefabs.Sphere> physicalPockets;
-        private List<SoundEffect> soundEffectList;
+        // The user interface is laid out for 1280 x 720.
+        private int displayWidth = 1280;
+        private int displayHeight = 720;
+        private List<BEPUphysics.Entities.Prefabs.Capsule> physicalCushions = new List<BEPUphysics.Entities.Prefabs.Capsule>();
+        private List<BEPUphysics.Entities.Prefabs.Sphere> physicalPockets = new List<BEPUphysics.Entities.Prefabs.Sphere>();
+        private List<SoundEffect> soundEffectList = new List<SoundEffect>();
         private Matrix projection;
         private Matrix view;
 
@@ -107,19 +108,27 @@ namespace Billiards
         public SpriteBatch SpriteBatch;
 
         //tuple lists to translate between user interface selections and the table color number
-        private string[] tableColorOptionNames;
-        private uint[] tableColorOptions;
+        private string[] tableColorOptionNames = { "GREEN", "BLUE", "RED", "PURPLE" };
+        private uint[] tableColorOptions =
+        {
+            new Color(30, 120, 60).PackedValue, new Color(30, 80, 150).PackedValue,
+            new Color(150, 30, 40).PackedValue, new Color(100, 40, 130).PackedValue
+        };
 
         //reference colour 2D texture of the table bed for varying table colors
         //load one for the default colors, and one for the plain colors w/o the oak finishing
         private Texture2D bedDefaultTexture;
         private Texture2D bedCustomTexture;
 
-        private Dictionary<BilliardState, StateOp> stateTable;
-        private Dictionary<BilliardState, Transition> stateEntryTable;
-        private Dictionary<BilliardState, Transition> stateExitTable;
+        private Dictionary<BilliardState, StateOp> stateTable = new Dictionary<BilliardState, StateOp>();
+        private Dictionary<BilliardState, Transition> stateEntryTable = new Dictionary<BilliardState, Transition>();
+        private Dictionary<BilliardState, Transition> stateExitTable = new Dictionary<BilliardState, Transition>();
         private BilliardState state;
-        private BilliardState[] stateLevel; //stack for keeping track of nested submenu and resume from menu
+        private BilliardState[] stateLevel =
+        {
+            BilliardState.Level1, BilliardState.Level2, BilliardState.Level3, BilliardState.Level4,
+            BilliardState.Level5, BilliardState.Level6, BilliardState.Level7
+        }; //stack for keeping track of nested submenu and resume from menu
 
         // User interface parts
         private ProgressBar uiCountDownBar;
@@ -136,7 +145,7 @@ namespace Billiards
         private Coord shotPitchControlCueCoord;
 
         private Control controlInFocus;
-        private Dictionary<Menu, Window> uiMenuTable;
+        private Dictionary<Menu, Window> uiMenuTable = new Dictionary<Menu, Window>();
         private ImageBox uiTitleImage;
         private ImageBox uiHelpImage;
         private ImageBox uiLevelUpImage;
@@ -163,7 +172,7 @@ namespace Billiards
         private Label[] uiResult2;
         private MainMenu uiCommonHud;
         private MainMenu uiGameHud;
-        private Menu activeMenu;
+        private Menu activeMenu = Menu.Off;
         private Menu lastMenu;
         private Button uiHelpOption;
         private Button uiResultsClose;

@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TomShane.Neoforce.Controls;
-using Billiards.Audio;
-using Billiards.Input;
 
 namespace Billiards
 {

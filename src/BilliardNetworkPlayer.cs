@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using BEPUphysics;
 using BEPUphysics.Entities;
-using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.UpdateableSystems;
 
 namespace Billiards
 {

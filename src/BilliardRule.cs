@@ -82,7 +82,7 @@ namespace Billiards
                         // is flipped when the computer won it, so the message always states the
                         // user's own group.
                         BallGroup grp = reason == BallGroup.Solids.ToString().ToUpper() ? BallGroup.Solids : BallGroup.Stripes;
-                        if (game.GetTurnPlayer().PlayerType != PlayerType.User)
+                        if (game.GetTurnPlayer().PlayerType != PlayerType.Human)
                             grp = grp == BallGroup.Solids ? BallGroup.Stripes : BallGroup.Solids;
                         Nationality nat = grp == BallGroup.Solids ? BilliardBall.FlagSolid : BilliardBall.FlagStripe;
                         string og = grp.ToString().ToUpper(); // Options Group
@@ -91,7 +91,7 @@ namespace Billiards
                             og = grp == BallGroup.Solids ? "YELLOW" : "RED";
                             // For yellow and red balls the colour name replaces the group, with a
                             // nationality suffix only when a flag is known.
-                            og += Nationality.Unknown != nat ? " (" + nat.ToString().ToUpper() + ")" : string.Empty;
+                            og += Nationality.None != nat ? " (" + nat.ToString().ToUpper() + ")" : string.Empty;
                         }
 
                         game.ShowMessage(FontSize.Heading2, "YOU HAVE YOUR GROUP AS {0}.", og);
@@ -100,7 +100,7 @@ namespace Billiards
 
                 case Message.MATCH_POINT:
                     ruleStatus = game.RuleTurnStatus.Status;
-                    if ((ruleStatus & MatchStatusType.WonTurn) == MatchStatusType.WonTurn && game.GetTurnPlayer().PlayerType == PlayerType.User)
+                    if ((ruleStatus & MatchStatusType.WonTurn) == MatchStatusType.WonTurn && game.GetTurnPlayer().PlayerType == PlayerType.Human)
                     {
                         game.ShowMessage(FontSize.Heading2, "MATCH POINT! {0}.", reason);
                     }
@@ -108,7 +108,7 @@ namespace Billiards
 
                 case Message.FOUL:
                     ruleStatus = game.RuleTurnStatus.Status;
-                    if ((ruleStatus & MatchStatusType.Foul) == MatchStatusType.Foul && game.GetTurnPlayer().PlayerType == PlayerType.User)
+                    if ((ruleStatus & MatchStatusType.Foul) == MatchStatusType.Foul && game.GetTurnPlayer().PlayerType == PlayerType.Human)
                     {
                         game.ShowMessage(FontSize.Heading2, "FOUL! {0}.", reason);
                     }
@@ -123,7 +123,7 @@ namespace Billiards
 
                     if (ruleturnStatus.Status == MatchStatusType.None)
                     {
-                        if (player.PlayerType == PlayerType.User)
+                        if (player.PlayerType == PlayerType.Human)
                         {
                             if (ruleturnStatus.MatchState == MatchStateType.Break)
                             {
@@ -156,7 +156,7 @@ namespace Billiards
                     break;
 
                 case Message.START_GAME:
-                    if (game.GetTurnPlayer().PlayerType == PlayerType.User)
+                    if (game.GetTurnPlayer().PlayerType == PlayerType.Human)
                         game.ShowMessage(FontSize.Heading2, "IT'S YOU TO BREAK.");
                     else game.ShowMessage(FontSize.Heading2, "IT'S OPPONENT'S TO BREAK.");
                     break;
@@ -280,7 +280,7 @@ namespace Billiards
             {
                 // The open table is decided by the last ball potted in the shot, and both players'
                 // groups are set from it.
-                if (game.PottedBallCount > 0 && player.TurnGroup == BallGroup.None)
+                if (game.PottedBallCount > 0 && player.TurnGroup == BallGroup.Open)
                 {
                     if (IsBallInGroup(lastBallPotted, BallGroup.Solids))
                     {
@@ -332,7 +332,7 @@ namespace Billiards
                 turnStatus.PlayerTwoBallGroup = player.Profile.Index == PlayerIndex.Two ?
                     BallGroup.Eight : turnStatus.PlayerTwoBallGroup;
 
-                if (turnStatus.Status == MatchStatusType.WonTurn && player.PlayerType == PlayerType.User)
+                if (turnStatus.Status == MatchStatusType.WonTurn && player.PlayerType == PlayerType.Human)
                 {
                     game.ShowMessage(FontSize.Heading2, "MATCH POINT! {0}.", "POT THE 8 NOW");
                 }
@@ -394,7 +394,7 @@ namespace Billiards
 
                 Player player = game.GetTurnPlayer();
 
-                if (player.TurnGroup != BallGroup.None && 
+                if (player.TurnGroup != BallGroup.Open && 
                     !IsLegalToPotBall8(player) && 
                     !IsBallInGroup(turnStatus.FirstBallHit, player.TurnGroup))
                 {
@@ -446,7 +446,7 @@ namespace Billiards
             }
             else
             {
-                if (player.TurnGroup == BallGroup.None)
+                if (player.TurnGroup == BallGroup.Open)
                 {
                     turnStatus.Status |= MatchStatusType.WonTurn;
                 }
@@ -516,7 +516,7 @@ namespace Billiards
             RuleTurnStatus turn_status = game.RuleTurnStatus;
 
             if (player.TurnGroup == BallGroup.Eight) return true;
-            if (player.TurnGroup == BallGroup.None) return false;
+            if (player.TurnGroup == BallGroup.Open) return false;
 
             int stripe = 0, solid = 0;
 

@@ -5,22 +5,11 @@ using BEPUphysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.MathExtensions;
-using BEPUphysics.BroadPhaseEntries;
 using Microsoft.Xna.Framework.GamerServices;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.CollisionTests;
-using BEPUphysics.CollisionTests.CollisionAlgorithms;
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.PositionUpdating;
-using BEPUphysics.Paths;
-using BEPUphysics.PositionUpdating.SolvingStates;
 using BEPUphysics.Entities;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
-using BEPUphysics.BroadPhaseEntries.Events;
-using BEPUphysics.DeactivationManagement;
-using BEPUphysics.Settings;
 
 namespace Billiards
 {
@@ -57,7 +46,7 @@ namespace Billiards
         /// <param name="level">starts from L1 to L10</param>
         public static void GetExpLevelAndPoint(ref int point, ref int level)
         {
-            for (ExpLevel i = ExpLevel.L1; i < ExpLevel.RIP; i++)
+            for (ExpLevel i = ExpLevel.L1; i < ExpLevel.Count; i++)
             {
                 point -= PointPerLevel[i];
                 level = (int)i;
@@ -221,9 +210,9 @@ namespace Billiards
         public override void UpdateHint()
         {
             // The hint proxy gets its own array of all sixteen balls, indexed by ProxyID. The loop
-            // fills entries from WhiteBall through ColorBall15.
+            // fills entries from WhiteBall through Ball15.
             hintProxy.Ball = new Sphere[16];
-            for (ProxyID i = ProxyID.WhiteBall; i <= ProxyID.ColorBall15; ++i)
+            for (ProxyID i = ProxyID.WhiteBall; i <= ProxyID.Ball15; ++i)
             {
                 BilliardBall ball = mGame.Balls[i];
                 Sphere sphere = new Sphere();

@@ -173,4 +173,11 @@ namespace Billiards
         Foul = 1 << 2,
         LossMatch = 1 << 3,
     }
+
+    /// <summary>
+    /// Key of the textures that MeshRenderer shares between balls.
+    /// </summary>
+    public enum TextureID
+    {
+    }
 }

@@ -97,7 +97,7 @@ namespace Billiards
 
                 // Any status other than waiting means the response has completed or expired and
                 // fired its event.
-                if (response.Status != CallbackControl.RESPONSE_WAIT)
+                if (response.Status != Response.OperationStatus.Processing)
                     responseList.Remove(response);
             }
             #endregion

@@ -68,9 +68,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            // Packet layout is the Transmission channel, then the command. SendData empties the
+            // Packet layout is the CommandType channel, then the command. SendData empties the
             // shared writer, so each packet starts fresh.
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
             localGamer.SendData(this.packetWriter, SendDataOptions.Reliable);
 
@@ -83,7 +83,7 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
+            this.packetWriter.Write((int)CommandType.Player);
             this.packetWriter.Write((int)command);
             localGamer.SendData(this.packetWriter, SendDataOptions.Reliable);
 
@@ -253,7 +253,7 @@ namespace Billiards
         #region NEW COMM
 
         /// <summary>
-        /// Player packets read in order as Transmission.Player, the command, the PlayerPacketType,
+        /// Player packets read in order as CommandType.Player, the command, the PacketType,
         /// then the payload. The receiver must parse them in the same order.
         /// </summary>
         public bool SendData(Profile data, PlayerCommand command, byte gamerId, SendDataOptions options)
@@ -262,9 +262,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
+            this.packetWriter.Write((int)CommandType.Player);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)PlayerPacketType.PlayerInfo);
+            this.packetWriter.Write((int)PacketType.Profile);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -278,9 +278,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
+            this.packetWriter.Write((int)CommandType.Player);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)PlayerPacketType.ShotResult);
+            this.packetWriter.Write((int)PacketType.PlayerResult);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -294,9 +294,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
+            this.packetWriter.Write((int)CommandType.Player);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)PlayerPacketType.Shot);
+            this.packetWriter.Write((int)PacketType.Shot);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -310,9 +310,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
+            this.packetWriter.Write((int)CommandType.Player);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)PlayerPacketType.MotionModifier);
+            this.packetWriter.Write((int)PacketType.CueCoord);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -329,9 +329,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Player);
-            this.packetWriter.Write((int)PlayerCommand.ZoomFactor);
-            this.packetWriter.Write((int)PlayerPacketType.ZoomFactor);
+            this.packetWriter.Write((int)CommandType.Player);
+            this.packetWriter.Write((int)PlayerCommand.SetZoomFactor);
+            this.packetWriter.Write((int)PacketType.ZoomFactor);
             this.packetWriter.Write(data);
 
             localGamer.SendData(this.packetWriter, options);
@@ -345,9 +345,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)GamePacketType.Items);
+            this.packetWriter.Write((int)PacketType.ItemsConfiguration);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -361,9 +361,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)GamePacketType.Layout);
+            this.packetWriter.Write((int)PacketType.Layout);
             // The layout body is written by the game, so sender and receiver must agree on its
             // format.
             BilliardGame.Instance.WriteLayout(this.packetWriter);
@@ -379,9 +379,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)GamePacketType.TurnStatus);
+            this.packetWriter.Write((int)PacketType.RuleTurnStatus);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);
@@ -398,9 +398,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)GamePacketType.LayoutBall);
+            this.packetWriter.Write((int)PacketType.LayoutBall);
             this.packetWriter.Write((int)i);
             BilliardGame.Instance.Balls[i].Write(this.packetWriter);
 
@@ -411,7 +411,7 @@ namespace Billiards
 
         /// <summary>
         /// Unlike the Player-channel overload, this profile goes on the Game channel with
-        /// GamePacketType.PlayerProfile.
+        /// PacketType.Profile.
         /// </summary>
         public bool SendData(Profile data, GameCommand command, byte gamerId, SendDataOptions options)
         {
@@ -419,9 +419,9 @@ namespace Billiards
             if (localGamer == null)
                 return false;
 
-            this.packetWriter.Write((int)Transmission.Game);
+            this.packetWriter.Write((int)CommandType.Game);
             this.packetWriter.Write((int)command);
-            this.packetWriter.Write((int)GamePacketType.PlayerProfile);
+            this.packetWriter.Write((int)PacketType.Profile);
             PacketSerializer.Write(data, this.packetWriter);
 
             localGamer.SendData(this.packetWriter, options);

@@ -14,20 +14,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Materials;
-using BEPUphysics.Paths.PathFollowing;
-using BEPUphysics.Paths;
-using BEPUphysics.Settings;
 using TomShane.Neoforce.Controls;
-using Billiards.Base;
-using Billiards.Base.Audio;
-using Billiards.Base.Controls;
-using Billiards.Base.Input;
 using Billiards.Base.Math;
-using Billiards.Base.Net;
-using Billiards.Base.Prediction;
-using Billiards.Base.Prediction.Utils;
-using Billiards.Base.Utils;
-using Billiards.Base.Xna;
 
 namespace Billiards
 {

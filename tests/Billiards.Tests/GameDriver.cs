@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Billiards.Tests
+{
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameDriver>
+    {
+    }
+
+    /// <summary>
+    /// Runs the one BilliardGame of this process on its own thread, as Program.Main does, and lets
+    /// the tests act on it between frames and press the virtual pads.
+    /// </summary>
+    public sealed class GameDriver
+    {
+        private readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();
+        private Exception crash;
+        private long frames;
+
+        public BilliardGame Game { get; private set; }
+
+        public GameDriver()
+        {
+            ManualResetEventSlim started = new ManualResetEventSlim();
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    Game = BilliardGame.Instance;
+                    Game.Components.Add(new Pump(this));
+                    started.Set();
+                    Game.Run();
+                }
+                catch (Exception e)
+                {
+                    crash = e;
+                    started.Set();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            started.Wait();
+            WaitUntil(game => game.State == BilliardState.TitleState, 60);
+        }
+
+        /// <summary>
+        /// Runs f on the game thread between two frames and returns its result.
+        /// </summary>
+        public T Call<T>(Func<BilliardGame, T> f)
+        {
+            T result = default(T);
+            Exception error = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            actions.Enqueue(() =>
+            {
+                try { result = f(Game); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            });
+            while (!done.Wait(100))
+                if (crash != null)
+                    throw new InvalidOperationException("The game stopped", crash);
+            if (error != null)
+                throw new TargetInvocationException(error);
+            return result;
+        }
+
+        public void Do(Action<BilliardGame> action)
+        {
+            Call<object>(game => { action(game); return null; });
+        }
+
+        public void WaitUntil(Func<BilliardGame, bool> condition, double seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Call(condition))
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("The game did not reach the expected state in " + seconds + " s");
+                Thread.Sleep(20);
+            }
+        }
+
+        public void WaitFrames(int count)
+        {
+            long end = Interlocked.Read(ref frames) + count;
+            WaitUntil(game => Interlocked.Read(ref frames) >= end, 30);
+        }
+
+        /// <summary>
+        /// A press and release of a button on a virtual pad, each seen by the game for some frames.
+        /// </summary>
+        public void Press(int pad, string button)
+        {
+            VirtualGamePads.Apply(pad + " " + button + " down");
+            WaitFrames(3);
+            VirtualGamePads.Apply(pad + " " + button + " up");
+            WaitFrames(3);
+        }
+
+        public static T Get<T>(object owner, string name)
+        {
+            return (T)Field(owner, name).GetValue(owner);
+        }
+
+        public static void Set(object owner, string name, object value)
+        {
+            Field(owner, name).SetValue(owner, value);
+        }
+
+        public static object Invoke(object owner, string name, params object[] arguments)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (method.Name == name && method.GetParameters().Length == arguments.Length)
+                        return method.Invoke(owner, arguments);
+            }
+            throw new MissingMethodException(owner.GetType().Name, name);
+        }
+
+        private static FieldInfo Field(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        private sealed class Pump : GameComponent
+        {
+            private readonly GameDriver driver;
+
+            public Pump(GameDriver driver) : base(driver.Game)
+            {
+                this.driver = driver;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                Action action;
+                while (driver.actions.TryDequeue(out action))
+                    action();
+                Interlocked.Increment(ref driver.frames);
+            }
+        }
+    }
+}
