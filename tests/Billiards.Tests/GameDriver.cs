@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -103,6 +105,19 @@ namespace Billiards.Tests
             WaitFrames(3);
             VirtualGamePads.Apply(pad + " " + button + " up");
             WaitFrames(3);
+        }
+
+        /// <summary>
+        /// Starts the game's program the README's way: pads from its standard input.
+        /// </summary>
+        public static Process StartProgram(string workingDirectory)
+        {
+            string folder = AppContext.BaseDirectory;
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(folder, "Billiards.dll"));
+            start.WorkingDirectory = workingDirectory;
+            start.RedirectStandardInput = true;
+            start.Environment["DOTNET_STARTUP_HOOKS"] = Path.Combine(folder, "VirtualGamePad.dll");
+            return Process.Start(start);
         }
 
         public static T Get<T>(object owner, string name)

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using TomShane.Neoforce.Controls;
@@ -31,6 +33,21 @@ namespace Billiards.Tests
             driver.WaitUntil(game => menus[Menu.SelectGame].Visible, 5);
             Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.Get<Menu>(game, "activeMenu")));
             Assert.Equal(MediaState.Playing, driver.Call(game => MediaPlayer.State));
+        }
+
+        [Fact]
+        public void AnExceptionOutOfTheGameShowsTheCrashScreenUntilBack()
+        {
+            // Started where there is no table data, the game cannot be built: the crash screen
+            // takes over and stays until Back.
+            string empty = Directory.CreateTempSubdirectory("billiards-crash").FullName;
+            using (Process program = GameDriver.StartProgram(empty))
+            {
+                Assert.False(program.WaitForExit(5000));
+                program.StandardInput.WriteLine("1 Back down");
+                Assert.True(program.WaitForExit(30000));
+                Assert.Equal(0, program.ExitCode);
+            }
         }
     }
 }
