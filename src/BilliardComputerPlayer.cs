@@ -327,7 +327,7 @@ namespace Billiards
             Shot sh = (Shot)Shot.Copy();
             Vector3 headingVector = end - begin;
             headingVector.Normalize();
-            // For unit vectors, |h - X|^2 = 2 - 2cos(theta), so 0 means h points along +X and 2
+            // For unit vectors, |h - X|^2 = 2 - 2cos(theta), so 0 means h points along +X and 4
             // means it points opposite; both cases are handled directly to avoid Acos errors at
             // the domain edges.
             float square = (headingVector - Vector3.UnitX).
@@ -337,7 +337,7 @@ namespace Billiards
             {
                 sh.Heading = 0;
             }
-            else if (Math.Abs(2 - square) < 0.00001)
+            else if (Math.Abs(4 - square) < 0.00001)
             {
                 sh.Heading = MathHelper.Pi;
             }

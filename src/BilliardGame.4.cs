@@ -307,7 +307,9 @@ namespace Billiards
                 this.RuleTurnStatus.VisitPlayer ==
                 this.RuleTurnStatus.TurnPlayerIndex))
             {
-                int offset = (int)this.Proxy.Ball[0].Center.X - boundary.Left;
+                // The zone ends just past the cue ball's spot, so the ball can be moved along the
+                // head string from the spot (the centre is truncated to whole units below).
+                int offset = (int)this.Proxy.Ball[0].Center.X - boundary.Left + 1;
                 freeBoundary = new Rectangle(
                     boundary.Left, boundary.Top, offset, boundary.Height);
             }

@@ -276,12 +276,11 @@ namespace Billiards
         }
 
         private void SaveGame() {
-            // With a connected storage device the profile is saved at once. Otherwise a device
-            // selector is opened and a flag records that a save is still due once the selection
-            // completes.
+            // With a connected storage device the profile is saved at once, and SaveProfile shows
+            // the level-up or returns to the lobby. Otherwise a device selector is opened and a
+            // flag records that a save is still due once the selection completes.
             if (storageDevice != null && storageDevice.IsConnected) {
                 SaveProfile(ActiveProfile);
-                TransitToState(BilliardState.LobbyState);
                 return;
             }
             gameSaveRequested = true;

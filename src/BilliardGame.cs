@@ -377,6 +377,7 @@ namespace Billiards
             gameConfigurationField = new GameConfiguration(GameRuleType.EightBall, PlayerIndex.One, GameDifficulty.Easy);
 
             uiSelectMode.Text = indent + "SINGLE PLAYER";
+            uiSelectDifficulty.Text = indent + GameDifficulty.Easy.ToString().ToUpper();
             uiSelectPlayer1.Text = indent + "NONE";
             uiSelectPlayer2.Text = indent + "NONE";
             uiSelectPlayer1.Visible = false;
