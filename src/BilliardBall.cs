@@ -454,12 +454,13 @@ namespace Billiards
             if (!visible) return;
 
             // Network resynchrononization
-            if (desiredTimeSpan > gameTime.ElapsedGameTime)
+            if (desiredTimeSpan > TimeSpan.Zero)
             {
                 // Milliseconds is only the millisecond component of the TimeSpan, so the ratio
-                // assumes a pulse shorter than one second.
-                float ratio = (float)(gameTime.ElapsedGameTime.Milliseconds)
-                    / desiredTimeSpan.Milliseconds;
+                // assumes a pulse shorter than one second. A frame longer than the correction
+                // time left (a 10 ms pulse against 16 ms frames) completes the move.
+                float ratio = Math.Min(1.0f, (float)(gameTime.ElapsedGameTime.Milliseconds)
+                    / desiredTimeSpan.Milliseconds);
                 body.Position = Vector3.Lerp(body.Position, desiredPosition, ratio);
                 body.Orientation = Quaternion.Slerp(body.Orientation, desiredOrientation, ratio);
                 desiredTimeSpan -= gameTime.ElapsedGameTime;

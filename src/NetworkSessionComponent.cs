@@ -212,6 +212,11 @@ namespace Billiards
             {
                 this.networkSession.Update();
 
+                // A handler raised by Update may have left the session already (a gamer leaving
+                // aborts the game, which disposes this component).
+                if (this.networkSession == null)
+                    return;
+
                 // If the session has ended, leave it.
                 if (this.networkSession.SessionState == NetworkSessionState.Ended)
                 {
