@@ -3,8 +3,10 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -105,6 +107,43 @@ namespace Billiards.Tests
             WaitFrames(3);
             VirtualGamePads.Apply(pad + " " + button + " up");
             WaitFrames(3);
+        }
+
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern void SDL_RaiseWindow(IntPtr window);
+
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern int SDL_SetWindowInputFocus(IntPtr window);
+
+        /// <summary>
+        /// Brings the game to the lobby's Select Game menu: from the title with pad A, from
+        /// anywhere else as the lobby's B does. A window another test opened on the display may
+        /// have taken the focus, and the game pauses a match without it: it gets the focus back.
+        /// </summary>
+        public void ToLobby()
+        {
+            Do(game =>
+            {
+                if (!game.IsActive)
+                {
+                    SDL_RaiseWindow(game.Window.Handle);
+                    SDL_SetWindowInputFocus(game.Window.Handle);
+                }
+            });
+            WaitUntil(game => game.IsActive, 10);
+            if (Call(game => game.State) == BilliardState.TitleState)
+            {
+                WaitUntil(game => SignedInGamer.SignedInGamers.Count > 0, 10);
+                WaitFrames(60);
+                Press(1, "A");
+                WaitUntil(game => game.State == BilliardState.LobbyState, 20);
+            }
+            Do(game =>
+            {
+                if (game.State != BilliardState.LobbyState || Get<Menu>(game, "activeMenu") != Menu.SelectGame)
+                    game.AbortGame();
+            });
+            WaitUntil(game => Get<Menu>(game, "activeMenu") == Menu.SelectGame, 20);
         }
 
         /// <summary>

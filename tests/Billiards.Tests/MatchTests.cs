@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
@@ -48,43 +47,6 @@ namespace Billiards.Tests
             return Path.Combine(game.Content.RootDirectory, Path.Combine("Xml", "Profile.xml"));
         }
 
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern void SDL_RaiseWindow(IntPtr window);
-
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern int SDL_SetWindowInputFocus(IntPtr window);
-
-        /// <summary>
-        /// Brings the game to the lobby's Select Game menu: from the title with pad A, from
-        /// anywhere else as the lobby's B does. A window another test opened on the display may
-        /// have taken the focus, and the game pauses a match without it: it gets the focus back.
-        /// </summary>
-        private void ToLobby()
-        {
-            driver.Do(game =>
-            {
-                if (!game.IsActive)
-                {
-                    SDL_RaiseWindow(game.Window.Handle);
-                    SDL_SetWindowInputFocus(game.Window.Handle);
-                }
-            });
-            driver.WaitUntil(game => game.IsActive, 10);
-            if (driver.Call(game => game.State) == BilliardState.TitleState)
-            {
-                driver.WaitUntil(game => SignedInGamer.SignedInGamers.Count > 0, 10);
-                driver.WaitFrames(60);
-                driver.Press(1, "A");
-                driver.WaitUntil(game => game.State == BilliardState.LobbyState, 20);
-            }
-            driver.Do(game =>
-            {
-                if (game.State != BilliardState.LobbyState || ActiveMenu(game) != Menu.SelectGame)
-                    game.AbortGame();
-            });
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.SelectGame, 20);
-        }
-
         /// <summary>
         /// Single player, then on Select Items the DIFFICULTY item pressed the given number of
         /// times (from EASY), then CONFIRM, all with pad 1; waits for the player's aim on the
@@ -92,7 +54,7 @@ namespace Billiards.Tests
         /// </summary>
         private void StartMatch(int difficultyPresses)
         {
-            ToLobby();
+            driver.ToLobby();
             driver.WaitFrames(30);
             driver.Press(1, "A");
             driver.WaitUntil(game => ActiveMenu(game) == Menu.SelectItems, 10);
@@ -245,7 +207,7 @@ namespace Billiards.Tests
                 driver.WaitUntil(game => game.GetTurnPlayer().InputEnabled || game.RuleTurnStatus.TurnPlayerIndex == PlayerIndex.Two, 10);
             }
             Assert.Equal(PlayerIndex.Two, driver.Call(game => game.RuleTurnStatus.TurnPlayerIndex));
-            ToLobby();
+            driver.ToLobby();
         }
 
         /// <summary>
@@ -346,7 +308,7 @@ namespace Billiards.Tests
             }
             finally
             {
-                ToLobby();
+                driver.ToLobby();
             }
             for (int i = 0; i < cases.Length; i++)
                 Assert.Equal(cases[i].expected, judged[i]);
@@ -395,7 +357,7 @@ namespace Billiards.Tests
                 Assert.Equal(MatchStatusType.WonTurn, game.RuleTurnStatus.Status);
                 Assert.Equal(PlayerIndex.Two, game.RuleTurnStatus.TurnPlayerIndex);
             });
-            ToLobby();
+            driver.ToLobby();
             // The lobby starts again from an easy computer, and says so.
             driver.Do(game => Assert.Equal("EASY", GameDriver.Get<Button>(game, "uiSelectDifficulty").Text.Trim()));
         }
@@ -411,7 +373,7 @@ namespace Billiards.Tests
                 Assert.Equal((level, rest), (result, point));
             }
 
-            ToLobby();
+            driver.ToLobby();
             Player player = driver.Call(game =>
             {
                 // Three pots in a row, then two misses, then the match won.
@@ -436,7 +398,7 @@ namespace Billiards.Tests
         [Fact]
         public void ProfileIsLoadedFromIsolatedStorageAtSignIn()
         {
-            ToLobby();
+            driver.ToLobby();
             driver.Do(game =>
             {
                 string file = ProfileFile(game);
@@ -473,7 +435,7 @@ namespace Billiards.Tests
         [InlineData(true)]
         public void WinOnTheEightShowsResultsLuckyDrawSavesTheProfileAndLevelsUp(bool storageDeviceKnown)
         {
-            ToLobby();
+            driver.ToLobby();
             Profile before = driver.Call(game =>
             {
                 Profile profile = new Profile { Gamertag = SignedInGamer.SignedInGamers[0].Gamertag, Point = 950, Token = 20, GameCompleted = 3 };

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -41,7 +40,7 @@ namespace Billiards.Tests
                 Environment.SetEnvironmentVariable("BILLIARDS_NET_PORT", port.ToString(CultureInfo.InvariantCulture));
                 using (Peer guest = new Peer(port))
                 {
-                    BringToLobby();
+                    driver.ToLobby();
                     guest.WaitFor(line => line.StartsWith("TitleState"), 120);
                     guest.PadUntil(line => line.StartsWith("LobbyState"), 60, 4, "1 A down", "wait 200", "1 A up");
 
@@ -99,7 +98,7 @@ namespace Billiards.Tests
             try
             {
                 Environment.SetEnvironmentVariable("BILLIARDS_NET_PORT", port.ToString(CultureInfo.InvariantCulture));
-                BringToLobby();
+                driver.ToLobby();
                 Assert.True(driver.Call(game => GameDriver.Get<ImageBox>(game, "uiMultiplayerLockImage").Visible));
                 ChooseMultiplayer();
                 driver.WaitFrames(30);
@@ -170,7 +169,7 @@ namespace Billiards.Tests
             Assert.Equal(reader.Length, reader.Position);
 
             // The layout: the balls as sent, reached by the receiving side within a frame.
-            BringToLobby();
+            driver.ToLobby();
             float distance = driver.Call(game =>
             {
                 BilliardBall cueBall = game.Balls[ProxyID.WhiteBall];
@@ -185,32 +184,6 @@ namespace Billiards.Tests
                 return left;
             });
             Assert.InRange(distance, 0, 0.01f);
-        }
-
-        private delegate int WindowCall(IntPtr window);
-
-        private void BringToLobby()
-        {
-            // A window another test opened on this display keeps the focus after it closes, and a
-            // match in a window without it pauses: focus the game's window, as a click would.
-            if (!driver.Call(game => game.IsActive))
-            {
-                string sdl = File.ReadLines("/proc/self/maps").Where(line => line.EndsWith("/libSDL2-2.0.so.0"))
-                    .Select(line => line.Substring(line.IndexOf('/'))).First();
-                WindowCall focus = Marshal.GetDelegateForFunctionPointer<WindowCall>(
-                    NativeLibrary.GetExport(NativeLibrary.Load(sdl), "SDL_SetWindowInputFocus"));
-                driver.Do(game => focus(game.Window.Handle));
-                driver.WaitUntil(game => game.IsActive, 10);
-            }
-            if (driver.Call(game => game.State) != BilliardState.LobbyState)
-            {
-                driver.Do(game => game.TransitToState(BilliardState.TitleState));
-                driver.WaitUntil(game => SignedInGamer.SignedInGamers.Count == 1, 10);
-                driver.WaitFrames(60);
-                driver.Press(1, "A");
-                driver.WaitUntil(game => game.State == BilliardState.LobbyState, 10);
-            }
-            driver.WaitUntil(game => GameDriver.Get<Menu>(game, "activeMenu") == Menu.SelectGame, 10);
         }
 
         /// <summary>
