@@ -265,11 +265,10 @@ namespace Billiards
                 activeMenu = Menu.Options;
 
                 uiHelpOption.Focused = true;
-                // Children 6 and 7 of the Options panel are taken to be the horizontal and
-                // vertical invert value labels. Reordering the Options controls breaks this
-                // lookup.
-                Control control1 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(6);
-                Control control2 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(7);
+                // Children 7 and 8 of the Options panel are the horizontal and vertical invert
+                // buttons. Reordering the Options controls breaks this lookup.
+                Control control1 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(7);
+                Control control2 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(8);
 
                 // Invert settings belong to the first human player's profile. With no human player
                 // the labels show "---".

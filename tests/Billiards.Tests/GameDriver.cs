@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using TomShane.Neoforce.Controls;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -39,8 +42,11 @@ namespace Billiards.Tests
                 {
                     Game = BilliardGame.Instance;
                     Game.Components.Add(new Pump(this));
+                    // Pad 1 is there from the start, as a player's pad is.
+                    VirtualGamePads.Apply("1 A up");
                     started.Set();
                     Game.Run();
+                    crash = new InvalidOperationException("The game's loop ended");
                 }
                 catch (Exception e)
                 {
@@ -133,17 +139,17 @@ namespace Billiards.Tests
             WaitUntil(game => game.IsActive, 10);
             if (Call(game => game.State) == BilliardState.TitleState)
             {
-                WaitUntil(game => SignedInGamer.SignedInGamers.Count > 0, 10);
-                WaitFrames(60);
+                WaitUntil(game => SignedInGamer.SignedInGamers.Count > 0 &&
+                    (Get<ImageBox>(game, "uiTitleImage").Tag as Animatable).Tag is true, 30);
                 Press(1, "A");
-                WaitUntil(game => game.State == BilliardState.LobbyState, 20);
             }
-            Do(game =>
+            else if (Call(game => game.State != BilliardState.LobbyState || Get<Menu>(game, "activeMenu") != Menu.SelectGame))
             {
-                if (game.State != BilliardState.LobbyState || Get<Menu>(game, "activeMenu") != Menu.SelectGame)
-                    game.AbortGame();
-            });
-            WaitUntil(game => Get<Menu>(game, "activeMenu") == Menu.SelectGame, 20);
+                Do(game => game.AbortGame());
+            }
+            // A menu shown again while it still fades out stays hidden: wait for the others to go.
+            WaitUntil(game => game.State == BilliardState.LobbyState && Get<Menu>(game, "activeMenu") == Menu.SelectGame &&
+                Get<Dictionary<Menu, Window>>(game, "uiMenuTable").All(pair => pair.Value.Visible == (pair.Key == Menu.SelectGame)), 30);
         }
 
         /// <summary>

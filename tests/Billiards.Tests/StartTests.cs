@@ -21,8 +21,14 @@ namespace Billiards.Tests
         [Fact]
         public void PadAOnTheTitleSignsInAndOpensTheLobby()
         {
-            driver.Do(game => game.TransitToState(BilliardState.TitleState));
-            driver.WaitUntil(game => SignedInGamer.SignedInGamers.Count == 1, 10);
+            // Back to the title as the game starts it: no menu open.
+            driver.ToLobby();
+            driver.Do(game =>
+            {
+                GameDriver.Get<Dictionary<Menu, Window>>(game, "uiMenuTable")[Menu.SelectGame].Visible = false;
+                game.TransitToState(BilliardState.TitleState);
+            });
+            driver.WaitUntil(game => SignedInGamer.SignedInGamers[Microsoft.Xna.Framework.PlayerIndex.One] != null, 10);
             Assert.Equal("Billiards Game", driver.Call(game => game.Window.Title));
 
             driver.WaitFrames(60);
