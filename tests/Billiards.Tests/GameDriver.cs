@@ -143,13 +143,23 @@ namespace Billiards.Tests
                     (Get<ImageBox>(game, "uiTitleImage").Tag as Animatable).Tag is true, 30);
                 Press(1, "A");
             }
-            else if (Call(game => game.State != BilliardState.LobbyState || Get<Menu>(game, "activeMenu") != Menu.SelectGame))
+            else if (Call(game => game.State != BilliardState.LobbyState || ActiveMenu(game) != Menu.SelectGame))
             {
                 Do(game => game.AbortGame());
             }
             // A menu shown again while it still fades out stays hidden: wait for the others to go.
-            WaitUntil(game => game.State == BilliardState.LobbyState && Get<Menu>(game, "activeMenu") == Menu.SelectGame &&
-                Get<Dictionary<Menu, Window>>(game, "uiMenuTable").All(pair => pair.Value.Visible == (pair.Key == Menu.SelectGame)), 30);
+            WaitUntil(game => game.State == BilliardState.LobbyState && ActiveMenu(game) == Menu.SelectGame &&
+                Menus(game).All(pair => pair.Value.Visible == (pair.Key == Menu.SelectGame)), 30);
+        }
+
+        public static Dictionary<Menu, Window> Menus(BilliardGame game)
+        {
+            return Get<Dictionary<Menu, Window>>(game, "uiMenuTable");
+        }
+
+        public static Menu ActiveMenu(BilliardGame game)
+        {
+            return Get<Menu>(game, "activeMenu");
         }
 
         /// <summary>

@@ -27,15 +27,6 @@ namespace Billiards.Tests
             this.driver = driver;
         }
 
-        private static Menu ActiveMenu(BilliardGame game)
-        {
-            return GameDriver.Get<Menu>(game, "activeMenu");
-        }
-
-        private static Window MenuWindow(BilliardGame game, Menu menu)
-        {
-            return GameDriver.Get<Dictionary<Menu, Window>>(game, "uiMenuTable")[menu];
-        }
 
         private static string MessageText(BilliardGame game)
         {
@@ -57,7 +48,7 @@ namespace Billiards.Tests
             driver.ToLobby();
             driver.WaitFrames(30);
             driver.Press(1, "A");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.SelectItems, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.SelectItems, 10);
             driver.WaitFrames(30);
             if (difficultyPresses > 0)
             {
@@ -68,12 +59,12 @@ namespace Billiards.Tests
             }
             driver.Press(1, "A");
             driver.WaitUntil(game => game.State == BilliardState.BreakState && game.GetTurnPlayer().InputEnabled, 30);
-            if (driver.Call(ActiveMenu) == Menu.Help)
+            if (driver.Call(GameDriver.ActiveMenu) == Menu.Help)
             {
                 driver.WaitFrames(10);
                 driver.Press(1, "B");
             }
-            driver.WaitUntil(game => ActiveMenu(game) != Menu.Help && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) != Menu.Help && !game.IsPaused, 10);
         }
 
         /// <summary>
@@ -464,12 +455,12 @@ namespace Billiards.Tests
                 Assert.True(GameDriver.Get<ImageBox>(game, "uiYouWonImage").Visible);
                 Assert.False(GameDriver.Get<ImageBox>(game, "uiYouLostImage").Visible);
                 Assert.Equal(new[] { "1", "1", "0" }, GameDriver.Get<Label[]>(game, "uiResult1").Take(3).Select(label => label.Text));
-                Assert.Equal(Menu.Results, ActiveMenu(game));
+                Assert.Equal(Menu.Results, GameDriver.ActiveMenu(game));
             });
 
             driver.WaitFrames(30);
             driver.Press(1, "A");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.LuckyDraw, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.LuckyDraw, 10);
             driver.WaitFrames(30);
             driver.Press(1, "A");
             string card = driver.Call(game => GameDriver.Get<Button[]>(game, "uiLuckyDrawItems").Single(item => item.Visible).Text);
@@ -480,10 +471,10 @@ namespace Billiards.Tests
             Assert.NotEqual("", driver.Call(game => GameDriver.Get<Label>(game, "uiLuckyDrawPrize").Text));
 
             driver.Press(1, "A");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.LevelUp, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.LevelUp, 10);
             driver.WaitFrames(30);
             driver.Press(1, "A");
-            driver.WaitUntil(game => game.State == BilliardState.LobbyState && ActiveMenu(game) == Menu.SelectGame, 10);
+            driver.WaitUntil(game => game.State == BilliardState.LobbyState && GameDriver.ActiveMenu(game) == Menu.SelectGame, 10);
 
             Profile after = driver.Call(game => game.LoadProfile(before.Gamertag));
             Assert.Equal(before.Point + gain + prize, after.Point);

@@ -81,7 +81,7 @@ namespace Billiards.Tests
                 // The guest's game has ended: its leaving aborts the match to the lobby's menu here.
                 driver.WaitUntil(game => game.State == BilliardState.LobbyState && game.SessionComponent == null, 20);
                 driver.WaitFrames(10);
-                Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.Get<Menu>(game, "activeMenu")));
+                Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.ActiveMenu(game)));
             }
             finally
             {
@@ -103,7 +103,7 @@ namespace Billiards.Tests
                 ChooseMultiplayer();
                 driver.WaitFrames(30);
                 Assert.Null(driver.Call(game => game.SessionComponent));
-                Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.Get<Menu>(game, "activeMenu")));
+                Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.ActiveMenu(game)));
 
                 Guide.SimulateTrialMode = false;
                 driver.Press(1, "A");

@@ -25,7 +25,7 @@ namespace Billiards.Tests
             driver.ToLobby();
             driver.Do(game =>
             {
-                GameDriver.Get<Dictionary<Menu, Window>>(game, "uiMenuTable")[Menu.SelectGame].Visible = false;
+                GameDriver.Menus(game)[Menu.SelectGame].Visible = false;
                 game.TransitToState(BilliardState.TitleState);
             });
             driver.WaitUntil(game => SignedInGamer.SignedInGamers[Microsoft.Xna.Framework.PlayerIndex.One] != null, 10);
@@ -35,9 +35,9 @@ namespace Billiards.Tests
             driver.Press(1, "A");
             driver.WaitUntil(game => game.State == BilliardState.LobbyState, 10);
 
-            var menus = driver.Call(game => GameDriver.Get<Dictionary<Menu, Window>>(game, "uiMenuTable"));
+            var menus = driver.Call(game => GameDriver.Menus(game));
             driver.WaitUntil(game => menus[Menu.SelectGame].Visible, 5);
-            Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.Get<Menu>(game, "activeMenu")));
+            Assert.Equal(Menu.SelectGame, driver.Call(game => GameDriver.ActiveMenu(game)));
             Assert.Equal(MediaState.Playing, driver.Call(game => MediaPlayer.State));
         }
 

@@ -100,7 +100,7 @@ namespace Billiards.Tests
                 // Back to the start's choices by cycling each one round.
                 driver.ToLobby();
                 driver.Press(1, "A");
-                driver.WaitUntil(game => TwoPlayersAndOptionsTests.ActiveMenu(game) == Menu.SelectItems, 10);
+                driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.SelectItems, 10);
                 Press("Up", 7);
                 Press("A", 3);
                 driver.Press(1, "Down");
@@ -125,7 +125,7 @@ namespace Billiards.Tests
         {
             driver.ToLobby();
             driver.Press(1, "A");
-            driver.WaitUntil(game => TwoPlayersAndOptionsTests.ActiveMenu(game) == Menu.SelectItems, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.SelectItems, 10);
             Assert.True(driver.Call(game => GameDriver.Get<ImageBox>(game, "uiTableSizeLockImage").Visible));
             Press("Up", 5);
             Assert.True(driver.Call(game => GameDriver.Get<Label>(game, "uiLockDescText").Visible));

@@ -25,15 +25,6 @@ namespace Billiards.Tests
             this.driver = driver;
         }
 
-        internal static Dictionary<Menu, Window> Menus(BilliardGame game)
-        {
-            return GameDriver.Get<Dictionary<Menu, Window>>(game, "uiMenuTable");
-        }
-
-        internal static Menu ActiveMenu(BilliardGame game)
-        {
-            return GameDriver.Get<Menu>(game, "activeMenu");
-        }
 
         /// <summary>
         /// From the lobby: SINGLE PLAYER, then CONFIRM (after the given steps in Select items) with
@@ -43,16 +34,16 @@ namespace Billiards.Tests
         {
             driver.ToLobby();
             driver.Press(1, "A");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.SelectItems, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.SelectItems, 10);
             selectItems?.Invoke();
             driver.Press(1, "A");
             driver.WaitUntil(game => game.IsInState(BilliardState.AimState) && game.GetTurnPlayer().InputEnabled, 30);
             driver.WaitFrames(5);
-            if (driver.Call(ActiveMenu) == Menu.Help)
+            if (driver.Call(GameDriver.ActiveMenu) == Menu.Help)
             {
                 driver.Press(1, "B");
             }
-            driver.WaitUntil(game => !Menus(game)[Menu.Help].Visible && !game.IsPaused, 10);
+            driver.WaitUntil(game => !GameDriver.Menus(game)[Menu.Help].Visible && !game.IsPaused, 10);
         }
 
         /// <summary>
@@ -82,7 +73,7 @@ namespace Billiards.Tests
         private void OpenOptions(string button)
         {
             driver.Press(1, button);
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Options && game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Options && game.IsPaused, 10);
         }
 
         private void PressOption(int downs)
@@ -96,7 +87,7 @@ namespace Billiards.Tests
 
         private static string Caption(BilliardGame game, int option)
         {
-            return Menus(game)[Menu.Options].Controls.ElementAt(0).Controls.ElementAt(option).Text.Trim();
+            return GameDriver.Menus(game)[Menu.Options].Controls.ElementAt(0).Controls.ElementAt(option).Text.Trim();
         }
 
         [Fact]
@@ -134,7 +125,7 @@ namespace Billiards.Tests
             driver.WaitUntil(game => game.IsInState(BilliardState.AimState) && game.GetTurnPlayer().InputEnabled, 60);
             Assert.Equal(PlayerIndex.Two, driver.Call(game => game.RuleTurnStatus.TurnPlayerIndex));
             // The foul message goes after its five seconds.
-            driver.WaitUntil(game => !Menus(game)[Menu.Message].Visible, 20);
+            driver.WaitUntil(game => !GameDriver.Menus(game)[Menu.Message].Visible, 20);
             Assert.Equal(0, TurnAim(driver, 1));
             Assert.NotEqual(0, TurnAim(driver, 2));
 
@@ -146,7 +137,7 @@ namespace Billiards.Tests
                 game.GetTurnPlayer().OnPotting(ProxyID.WhiteBall);
                 game.GetTurnPlayer().OnPotting(ProxyID.Ball8);
             });
-            driver.WaitUntil(game => game.State == BilliardState.EndState && ActiveMenu(game) == Menu.Results, 60);
+            driver.WaitUntil(game => game.State == BilliardState.EndState && GameDriver.ActiveMenu(game) == Menu.Results, 60);
             Assert.True(driver.Call(game => GameDriver.Get<ImageBox>(game, "uiPlayer1WonImage").Visible));
             Assert.False(driver.Call(game => GameDriver.Get<ImageBox>(game, "uiPlayer2WonImage").Visible));
             Assert.Equal("BuildingForLife", driver.Call(game => MediaPlayer.Queue.ActiveSong.Name));
@@ -154,7 +145,7 @@ namespace Billiards.Tests
             // CLOSE goes straight to the lobby: no lucky draw for two players.
             driver.Press(1, "A");
             driver.WaitUntil(game => game.State == BilliardState.LobbyState, 10);
-            Assert.False(driver.Call(game => Menus(game)[Menu.LuckyDraw].Visible));
+            Assert.False(driver.Call(game => GameDriver.Menus(game)[Menu.LuckyDraw].Visible));
             driver.ToLobby();
         }
 
@@ -166,28 +157,28 @@ namespace Billiards.Tests
             OpenOptions("Start");
             Assert.Equal(0, TurnAim(driver, 1));
             driver.Press(1, "B");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
             Assert.NotEqual(0, TurnAim(driver, 1));
 
             // RESUME.
             OpenOptions("Back");
             PressOption(1);
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
 
             // HELP: the tutorial, closed with A.
             OpenOptions("Start");
             PressOption(0);
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Help && game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Help && game.IsPaused, 10);
             driver.WaitFrames(10);
             driver.Press(1, "A");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
 
             // CREDITS, closed with B.
             OpenOptions("Start");
             PressOption(4);
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Credits && game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Credits && game.IsPaused, 10);
             driver.Press(1, "B");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
 
             // AIMING AIDS on and off.
             OpenOptions("Start");
@@ -197,7 +188,7 @@ namespace Billiards.Tests
             driver.Press(1, "A");
             Assert.False(driver.Call(game => GameDriver.Get<bool>(game, "showAimingAids")));
             driver.Press(1, "B");
-            driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+            driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
 
             // LEAVE GAME (EXIT GAME, one further down, would end the shared game).
             OpenOptions("Start");
@@ -224,7 +215,7 @@ namespace Billiards.Tests
                 Assert.Equal(inverted, driver.Call(game => game.GetTurnPlayer().Profile.InvertHorizontal));
                 Assert.Equal(inverted ? "INVERTED" : "NORMAL", driver.Call(game => Caption(game, 7)));
                 driver.Press(1, "B");
-                driver.WaitUntil(game => ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
+                driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.Off && !game.IsPaused, 10);
                 Assert.Equal(inverted, TurnAim(driver, 1) > 0);
 
                 // What the lucky draw's CLOSE does at a match's end: save, then the lobby.
