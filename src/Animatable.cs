@@ -104,9 +104,7 @@ namespace Billiards
 
             if (this.state == AnimationState.In)
             {
-                // Only the Milliseconds component of the elapsed time is used, so any whole
-                // seconds in a long frame are dropped.
-                time += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                time += (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if(time > this.inDuration) this.State = AnimationState.Stay;
             }
             else if (this.state == AnimationState.Stay)
@@ -114,14 +112,14 @@ namespace Billiards
                 // In Stay mode the animation holds at hiValue until State is set from outside.
                 if (this.mode != AnimatableMode.Stay)
                 {
-                    time += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                    time += (float)gameTime.ElapsedGameTime.TotalSeconds;
                     if (time > this.stayDuration)
                         this.State = AnimationState.Out;
                 }
             }
             else
             {
-                time -= gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                time -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (time < 0)
                 {
                     // Loop restarts at In with time 0; other modes return to Idle, which then

@@ -456,11 +456,10 @@ namespace Billiards
             // Network resynchrononization
             if (desiredTimeSpan > TimeSpan.Zero)
             {
-                // Milliseconds is only the millisecond component of the TimeSpan, so the ratio
-                // assumes a pulse shorter than one second. A frame longer than the correction
-                // time left (a 10 ms pulse against 16 ms frames) completes the move.
-                float ratio = Math.Min(1.0f, (float)(gameTime.ElapsedGameTime.Milliseconds)
-                    / desiredTimeSpan.Milliseconds);
+                // A frame longer than the correction time left (a 10 ms pulse against 16 ms
+                // frames) completes the move.
+                float ratio = Math.Min(1.0f, (float)(gameTime.ElapsedGameTime.TotalMilliseconds
+                    / desiredTimeSpan.TotalMilliseconds));
                 body.Position = Vector3.Lerp(body.Position, desiredPosition, ratio);
                 body.Orientation = Quaternion.Slerp(body.Orientation, desiredOrientation, ratio);
                 desiredTimeSpan -= gameTime.ElapsedGameTime;

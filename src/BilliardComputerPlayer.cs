@@ -160,7 +160,7 @@ namespace Billiards
             if (canpot)
             {
                 // Starting at 0.1 rather than 0 rejects near-90-degree cuts; if no ball beats it,
-                // shotField keeps the fresh default Shot.
+                // the computer pushes out.
                 float maximumDotProduct = 0.1f;
                 for (ProxyID i = ProxyID.WhiteBall; (int)i <= 15; i++)
                 {
@@ -176,6 +176,13 @@ namespace Billiards
                         shotField = (Shot)bestShot.Copy();
                         maximumDotProduct = dotProduct;
                     }
+                }
+
+                // No ball beat the limit: the computer plays a push-out instead.
+                if (maximumDotProduct == 0.1f)
+                {
+                    CalculatePushOut();
+                    return;
                 }
 
                 // A little bit imprecision as AI goes.
@@ -456,9 +463,8 @@ namespace Billiards
                 // Until a clear ball is found, the target advances to the latest unpotted
                 // candidate, so a failed search ends aimed at the last unpotted ball in range.
                 if (!success) targetBallId = i;
-                // Clearance is tested with the ID of a ball outside this player's range passed as
-                // the ball to ignore, so that ball is not treated as an obstacle while the
-                // player's own balls still are.
+                // Clearance is tested with the target ball itself as the ball to ignore, so the
+                // line to its centre is blocked only by the other balls.
                 for (ProxyID bid = ProxyID.Ball1; (int)bid <= 15;
                     bid++)
                 {
@@ -467,7 +473,7 @@ namespace Billiards
                         continue;
                     ballPos = mGame.Balls[i].Body.Position;
                     if (this.CheckShotClearance(
-                            bid, whiteBallPos, ballPos))
+                            i, whiteBallPos, ballPos))
                     { 
                         /*
                          * Yes, we can hit that sucker. OVERKILL.

@@ -399,6 +399,11 @@ namespace Billiards
                         environmentMapEffect.EmissiveColor = Color.LightGray.ToVector3();
                         environmentMapEffect.Alpha = 0.25f;
                     }
+                    else
+                    {
+                        // The model is shared, so a normal draw makes it opaque again.
+                        environmentMapEffect.Alpha = 1.0f;
+                    }
 
                     environmentMapEffect.World = world;
                     environmentMapEffect.View = view;

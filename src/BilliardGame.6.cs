@@ -52,7 +52,7 @@ namespace Billiards
                 // Card text is transparent so the prize name stays hidden while the card is face
                 // down.
                 uiLuckyDrawItem.TextColor = Color.Transparent;
-                uiLuckyDrawItem.Tag = new Animatable(uiResultsClose, Color.Gray, Color.Ivory, Color.Transparent, AnimatableMode.Loop, 0.0f);
+                uiLuckyDrawItem.Tag = new Animatable(uiLuckyDrawItem, Color.Gray, Color.Ivory, Color.Transparent, AnimatableMode.Loop, 0.0f);
                 uiLuckyDrawItem.FocusGained += new EventHandler(uiControl_FocusGained);
                 uiLuckyDrawItem.FocusLost += new EventHandler(uiLuckyDrawItem_FocusLost);
                 uiLuckyDrawItem.Click += new EventHandler(uiLuckyDrawItem_Click);
@@ -369,7 +369,7 @@ namespace Billiards
                 // uiLuckyDrawItems.
                 while (luckyDrawItems.Count > 0)
                 {
-                    LuckyDrawItem luckyDrawItem = luckyDrawItems[random.Next(0, luckyDrawItems.Count - 1)];
+                    LuckyDrawItem luckyDrawItem = luckyDrawItems[random.Next(0, luckyDrawItems.Count)];
                     // The name table is indexed by the enum's integer value, so its order must
                     // follow the LuckyDrawItem declaration.
                     uiLuckyDrawItems[counter].Text = EnumStrings.LuckyDrawItemName[(int)luckyDrawItem];
@@ -392,7 +392,7 @@ namespace Billiards
                 uiLuckyDrawAnimatable.State = Billiards.AnimationState.In;
 
                 // The first focused card is picked with the same seeded generator as the shuffle.
-                int currentFocusIndex = random.Next(0, uiLuckyDrawItems.Length - 1);
+                int currentFocusIndex = random.Next(0, uiLuckyDrawItems.Length);
                 uiLuckyDrawItems[currentFocusIndex].Focused = true;
                 // The close button starts disabled every time the draw opens.
                 uiLuckyDrawClose.Enabled = false;

@@ -423,8 +423,8 @@ namespace Billiards
             gamer.EndGetProfile(asyncResult);
             // The picture is read on the async callback once the profile request has ended. It
             // always goes into the first avatar slot.
-            uiGamerAvatar1.Image = Texture2D.FromStream(Graphics.GraphicsDevice,
-                gamer.GetProfile().GetGamerPicture());
+            using (Stream picture = gamer.GetProfile().GetGamerPicture())
+                uiGamerAvatar1.Image = Texture2D.FromStream(Graphics.GraphicsDevice, picture);
         }
 
         public void UpdateProfileUI(Profile profile) {

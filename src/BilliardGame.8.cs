@@ -175,7 +175,8 @@ namespace Billiards
                         color[t * bedDefaultTexture.Width + i] = iter.PackedValue;
                     }
                 }
-            // A new texture is created on every call.
+            // The previous texture is released before a new one is created.
+            if (this.bedCustomTexture != null) this.bedCustomTexture.Dispose();
             this.bedCustomTexture = new Texture2D(base.GraphicsDevice, bedDefaultTexture.Width, bedDefaultTexture.Height);
             this.bedCustomTexture.SetData<uint>(color);
             uiSelectTable.Text = indent + tableColorOptionNames[ItemsConfiguration.TableColorIndex];

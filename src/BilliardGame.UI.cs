@@ -3,6 +3,7 @@ namespace Billiards
     #region Using Directives
 
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Xml.Linq;
 
@@ -24,7 +25,7 @@ namespace Billiards
         /// <summary>
         /// Applies one layout element to a control, then walks its child elements. Each element
         /// must carry Text, X, Y, Width and Height attributes; a missing one makes Attribute return
-        /// null and throws, and float.Parse uses the current culture.
+        /// null and throws. Numbers are read with a dot as the decimal point, whatever the culture.
         /// </summary>
         void LoadUISettings(XElement element, Control control)
         {
@@ -34,24 +35,24 @@ namespace Billiards
             if (!string.IsNullOrEmpty(text)) { control.Text = text; }
 
             //2) try to apply for X
-            float x = float.Parse(element.Attribute("X").Value);
+            float x = float.Parse(element.Attribute("X").Value, CultureInfo.InvariantCulture);
             // X is on a 32-column grid across the screen, e.g. X=8 on a 1280-wide display gives
             // Left=320. A negative X keeps the current Left.
             if (x >= 0) control.Left = (int)(x * this.displayWidth / 32f);
 
             //3) try to apply for Y
-            float y = float.Parse(element.Attribute("Y").Value);
+            float y = float.Parse(element.Attribute("Y").Value, CultureInfo.InvariantCulture);
             // Y is on a 24-row grid, e.g. Y=6 on a 720-high display gives Top=180. A negative Y
             // keeps the current Top.
             if (y >= 0) control.Top = (int)(y * this.displayHeight / 24f);
 
             //4) try to apply for Width
-            float width = float.Parse(element.Attribute("Width").Value);
+            float width = float.Parse(element.Attribute("Width").Value, CultureInfo.InvariantCulture);
             // Width uses the same 32-column grid. Zero or negative keeps the current Width.
             if (width > 0) control.Width = (int)(width * this.displayWidth / 32f);
 
             //5) try to apply for Height
-            float height = float.Parse(element.Attribute("Height").Value);
+            float height = float.Parse(element.Attribute("Height").Value, CultureInfo.InvariantCulture);
             // Height uses the 24-row grid. Zero or negative keeps the current Height.
             if (height > 0) control.Height = (int)(height * this.displayHeight / 24f);
 

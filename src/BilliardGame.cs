@@ -893,7 +893,7 @@ namespace Billiards
             switch (id)
             {
                 case Message.REQUEST_CHANGE_TURN:
-                    SendCommand(GameCommand.TakeTurn, GetTurnPlayer().ID);
+                    // TakeTurn sends its own command after the turn status.
                     TakeTurn();
                     MatchStatusType status = (MatchStatusType)param1;
                     // A turn with no status is handled like a foul, so the turn passes to the

@@ -412,7 +412,9 @@ namespace Billiards
         protected override void OnPotting(ProxyID ballPotted)
         {
             RuleTurnStatus turnStatus = game.RuleTurnStatus;
-            reason = string.Empty;
+            // A foul's reason from earlier in the shot stays while the foul stands.
+            if ((turnStatus.Status & MatchStatusType.Foul) != MatchStatusType.Foul)
+                reason = string.Empty;
 
             Player player = game.GetTurnPlayer();
 

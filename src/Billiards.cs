@@ -127,9 +127,10 @@ namespace Billiards
             oldProfile.Index = playerIndex;
 
             RuleTurnStatus status = game.RuleTurnStatus;
-            // Both tags are cleared first, so only this player's slot holds a gamertag after the
-            // status is stored.
-            status.PlayerOneTag = status.PlayerTwoTag = "";
+            // A slot no player has filled yet holds an empty tag; a tag already there stays, so a
+            // second local player keeps the first one's.
+            if (status.PlayerOneTag == null) status.PlayerOneTag = "";
+            if (status.PlayerTwoTag == null) status.PlayerTwoTag = "";
             if (playerIndex == PlayerIndex.One)
                 status.PlayerOneTag = gamertag;
             else
@@ -288,12 +289,12 @@ namespace Billiards
                 p2 = new Vector3(bedBoundary.Right, d + 10, bedBoundary.Bottom + 10);
                 bedBoxes.Add(new BoundingBox(p1, p2));
 
-                p1 = new Vector3(bedBoundary.Left - 10, d - 10, bedBoundary.Bottom);
-                p2 = new Vector3(bedBoundary.Left, d + 10, bedBoundary.Top);
+                p1 = new Vector3(bedBoundary.Left - 10, d - 10, bedBoundary.Top);
+                p2 = new Vector3(bedBoundary.Left, d + 10, bedBoundary.Bottom);
                 bedBoxes.Add(new BoundingBox(p1, p2));
 
-                p1 = new Vector3(bedBoundary.Right, d - 10, bedBoundary.Bottom);
-                p2 = new Vector3(bedBoundary.Right + 10, d + 10, bedBoundary.Top);
+                p1 = new Vector3(bedBoundary.Right, d - 10, bedBoundary.Top);
+                p2 = new Vector3(bedBoundary.Right + 10, d + 10, bedBoundary.Bottom);
                 bedBoxes.Add(new BoundingBox(p1, p2));
 
                 foreach (BoundingBox box in bedBoxes)

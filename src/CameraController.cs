@@ -130,9 +130,10 @@ namespace Billiards
                 // = 0.5 weighs them 0.25, 0.5 and 0.25, which lands exactly on the target.
                 amount = 0.5f * (float)time.TotalMilliseconds / (float)duration.TotalMilliseconds;
             }
-            // The position and target from this blend are replaced by the curve values on the next
+            // The other fields blend over the whole 0 to 1 while the curve runs 0 to 0.5; the
+            // position and target from this blend are replaced by the curve values on the next
             // two lines.
-            CameraController.Lerp(ref camera, sourceCamera, targetCamera, amount);
+            CameraController.Lerp(ref camera, sourceCamera, targetCamera, 2 * amount);
             camera.Position = positionPath.GetInterpolatedValue(amount);
             camera.Target = targetPath.GetInterpolatedValue(amount);
             // The top-view blend runs last, so it overrides the zoom by weight W.

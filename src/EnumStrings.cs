@@ -17,14 +17,19 @@ namespace Billiards
             {
               "CHANGE TURN",
               "CHANGE VIEW",
-              "CLIENT SIGN IN",
-              "CLIENT SIGN OUT",
               "LEAVE SESSION",
               "PAUSE GAME",
               "RESUME GAME",
               "START GAME",
               "TAKE TURN",
-              "TOGGLE GAME"
+              "TOGGLE GAME",
+              "SET ITEMS CONFIGURATION",
+              "SET LAYOUT",
+              "SET RULE TURN STATUS",
+              "GET RULE TURN STATUS",
+              "SET LAYOUT BALL",
+              "SET NETWORK PLAYER PROFILE",
+              "SET WON"
             };
 
         /// <summary>
@@ -37,24 +42,16 @@ namespace Billiards
               "BALL GROUP",
               "CLIENT SIGNED IN",
               "CLIENT SIGNED OUT",
+              "DETECT CONTROLLER",
               "END OF ANIMATION",
-              "ERROR HOST ENDED SESSION",
-              "ERROR REMOVED BY HOST",
               "FOUL",
-              "GAMER LEFT",
               "HITTING",
               "MATCH POINT",
               "NETWORK BUSY",
-              "NETWORK ERROR",
-              "PLAY SOUND",
               "POTTING",
               "PRESS BUTTON",
               "QUIT",
               "REQUEST CHANGE TURN",
-              "SESSION CREATE FAILED",
-              "SESSION INVITE ACCEPT FAILED",
-              "SESSION JOIN FAILED",
-              "SESSIONS FIND FAILED",
               "SESSIONS FOUND",
               "SHOOT",
               "SHOT",
@@ -75,7 +72,12 @@ namespace Billiards
               "SHOOT",
               "RESET CAMERA",
               "UPDATE CAMERA",
-              "UPDATE HINT"
+              "UPDATE HINT",
+              "SET PROFILE",
+              "SET SHOT",
+              "SET CUE COORD",
+              "SET ZOOM FACTOR",
+              "SET RESULT"
             };
 
         /// <summary>
@@ -84,8 +86,9 @@ namespace Billiards
         public static string[] AnimationState = new string[]
             { 
               "IDLE",
-              "FORWARD",
-              "BACKWARD"
+              "IN",
+              "STAY",
+              "OUT"
             };
 
         /// <summary>
@@ -186,6 +189,7 @@ namespace Billiards
         /// </summary>
         public static string[] SoundType = new string[]
             {
+              "CHALKING",
               "HITTINGBALL",
               "HITTINGCUSHION",
               "HITTINGPOCKET",

@@ -159,9 +159,9 @@ public class GameComponentManager<T> : DrawableGameComponent, ICollection<T>
     public override void Update(GameTime gameTime)
     {
         base.Update(gameTime);
-        // Indexed loop so a child changing order or enabled state during update does not throw as
-        // an enumerator would.
-        List<IUpdateable> updateable = m_updateable;
+        // A copy is walked, so a child changing order or enabled state during update neither
+        // throws as an enumerator would nor makes the loop skip the next child.
+        List<IUpdateable> updateable = new List<IUpdateable>(m_updateable);
         for (int i = 0; i < updateable.Count; i++)
         {
             updateable[i].Update(gameTime);
@@ -212,7 +212,9 @@ public class GameComponentManager<T> : DrawableGameComponent, ICollection<T>
         int index = m_updateable.BinarySearch(uComponent, IUpdateableComparer.Default);
 
         // BinarySearch finds only a comparer-equal entry, so a non-negative result means an equal
-        // order exists; ~index is the insertion point for a miss.
+        // order exists; ~index is the insertion point for a miss. Another child of equal order
+        // is not this one: the child goes in after the ties all the same.
+        if (index >= 0 && !m_updateable.Contains(uComponent)) index = ~index;
         if(index < 0)
         {
             index = ~index;
@@ -278,6 +280,8 @@ public class GameComponentManager<T> : DrawableGameComponent, ICollection<T>
     {
         int index = m_drawable.BinarySearch(dComponent, IDrawableComparer.Default);
 
+        // Another child of equal order is not this one: the child goes in after the ties.
+        if (index >= 0 && !m_drawable.Contains(dComponent)) index = ~index;
         if (index < 0)
         {
             index = ~index;

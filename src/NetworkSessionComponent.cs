@@ -103,8 +103,9 @@ namespace Billiards
                     NetworkGamer sender;
                     gamer.ReceiveData(this.packetReader, out sender);
 
-                    // Drops packets whose sender is this same local gamer.
-                    if (gamer.Id == sender.Id)
+                    // Drops packets whose sender has left the session (null) or is this same local
+                    // gamer.
+                    if (sender == null || gamer.Id == sender.Id)
                         continue;
 
                     // The reader is shared, so the game must consume the whole packet before the

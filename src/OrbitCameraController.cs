@@ -86,7 +86,7 @@ namespace Billiards
                 return;
 
             // Update angle
-            this.angle += 0.001f * gameTime.ElapsedGameTime.Milliseconds * this.angularVel;
+            this.angle += (float)gameTime.ElapsedGameTime.TotalSeconds * this.angularVel;
             // Only the upper bound is wrapped. A negative angularVel lets angle fall without
             // limit.
             if (this.angle > MathHelper.TwoPi)

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Linq;
 using System.IO.Compression;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -201,11 +202,11 @@ namespace Billiards
 
             XAttribute min = root.Attribute("Minimum");
             if (min != null)
-                data.Minimum = float.Parse(min.Value);
+                data.Minimum = float.Parse(min.Value, CultureInfo.InvariantCulture);
 
             XAttribute max = root.Attribute("Maximum");
             if (max != null)
-                data.Maximum = float.Parse(max.Value);
+                data.Maximum = float.Parse(max.Value, CultureInfo.InvariantCulture);
 
             return data;
         }
@@ -220,7 +221,7 @@ namespace Billiards
 
             XAttribute radius = root.Attribute("Radius");
             if (radius != null)
-                sphere.Radius = float.Parse(radius.Value);
+                sphere.Radius = float.Parse(radius.Value, CultureInfo.InvariantCulture);
 
             XAttribute id = root.Attribute("ID");
             if (id != null)
@@ -287,7 +288,7 @@ namespace Billiards
 
             XAttribute radius = root.Attribute("Radius");
             if (radius != null)
-                capsule.Radius = float.Parse(radius.Value);
+                capsule.Radius = float.Parse(radius.Value, CultureInfo.InvariantCulture);
 
             XAttribute id = root.Attribute("ID");
             if (id != null)
@@ -354,7 +355,7 @@ namespace Billiards
 
             XAttribute height = root.Attribute("Height");
             if (height != null)
-                plane.D = float.Parse(height.Value);
+                plane.D = float.Parse(height.Value, CultureInfo.InvariantCulture);
 
             return plane;
         }
@@ -369,59 +370,59 @@ namespace Billiards
 
             XAttribute angularDamping = root.Attribute("AngularDamping");
             if (angularDamping != null)
-                sp.AngularDamping = float.Parse(angularDamping.Value);
+                sp.AngularDamping = float.Parse(angularDamping.Value, CultureInfo.InvariantCulture);
 
             XAttribute ballRadius = root.Attribute("BallRadius");
             if (ballRadius != null)
-                sp.BallRadius = float.Parse(ballRadius.Value);
+                sp.BallRadius = float.Parse(ballRadius.Value, CultureInfo.InvariantCulture);
 
             XAttribute ballRestitution = root.Attribute("BallRestitution");
             if (ballRestitution != null)
-                sp.BallRestitution = float.Parse(ballRestitution.Value);
+                sp.BallRestitution = float.Parse(ballRestitution.Value, CultureInfo.InvariantCulture);
 
             XAttribute cushionRadius = root.Attribute("CushionRadius");
             if (cushionRadius != null)
-                sp.CushionRadius = float.Parse(cushionRadius.Value);
+                sp.CushionRadius = float.Parse(cushionRadius.Value, CultureInfo.InvariantCulture);
 
             XAttribute cushionRestitution = root.Attribute("CushionRestitution");
             if (cushionRestitution != null)
-                sp.CushionRestitution = float.Parse(cushionRestitution.Value);
+                sp.CushionRestitution = float.Parse(cushionRestitution.Value, CultureInfo.InvariantCulture);
 
             XAttribute defaultStrength = root.Attribute("DefaultStrength");
             if (defaultStrength != null)
-                sp.DefaultStrength = float.Parse(defaultStrength.Value);
+                sp.DefaultStrength = float.Parse(defaultStrength.Value, CultureInfo.InvariantCulture);
 
             XAttribute density = root.Attribute("Density");
             if (density != null)
-                sp.Density = float.Parse(density.Value);
+                sp.Density = float.Parse(density.Value, CultureInfo.InvariantCulture);
 
             XAttribute friction = root.Attribute("Friction");
             if (friction != null)
-                sp.Friction = float.Parse(friction.Value);
+                sp.Friction = float.Parse(friction.Value, CultureInfo.InvariantCulture);
 
             XAttribute gravity = root.Attribute("Gravity");
             if (gravity != null)
-                sp.Gravity = float.Parse(gravity.Value);
+                sp.Gravity = float.Parse(gravity.Value, CultureInfo.InvariantCulture);
 
             XAttribute linearDamping = root.Attribute("LinearDamping");
             if (linearDamping != null)
-                sp.LinearDamping = float.Parse(linearDamping.Value);
+                sp.LinearDamping = float.Parse(linearDamping.Value, CultureInfo.InvariantCulture);
 
             XAttribute pocketRadius = root.Attribute("PocketRadius");
             if (pocketRadius != null)
-                sp.PocketRadius = float.Parse(pocketRadius.Value);
+                sp.PocketRadius = float.Parse(pocketRadius.Value, CultureInfo.InvariantCulture);
 
             XAttribute skinWidth = root.Attribute("SkinWidth");
             if (skinWidth != null)
-                sp.SkinWidth = float.Parse(skinWidth.Value);
+                sp.SkinWidth = float.Parse(skinWidth.Value, CultureInfo.InvariantCulture);
 
             XAttribute sleepEnergyThreshold = root.Attribute("SleepEnergyThreshold");
             if (sleepEnergyThreshold != null)
-                sp.SleepEnergyThreshold = float.Parse(sleepEnergyThreshold.Value);
+                sp.SleepEnergyThreshold = float.Parse(sleepEnergyThreshold.Value, CultureInfo.InvariantCulture);
 
             XAttribute whiteballDensity = root.Attribute("WhiteballDensity");
             if (whiteballDensity != null)
-                sp.WhiteballDensity = float.Parse(whiteballDensity.Value);
+                sp.WhiteballDensity = float.Parse(whiteballDensity.Value, CultureInfo.InvariantCulture);
 
             XElement strength = root.Element("StrengthRange");
             if (strength != null)
@@ -444,19 +445,19 @@ namespace Billiards
 
             XAttribute r = root.Attribute("Red");
             if (r != null)
-                light.Red = float.Parse(r.Value);
+                light.Red = float.Parse(r.Value, CultureInfo.InvariantCulture);
 
             XAttribute g = root.Attribute("Green");
             if (g != null)
-                light.Green = float.Parse(g.Value);
+                light.Green = float.Parse(g.Value, CultureInfo.InvariantCulture);
 
             XAttribute b = root.Attribute("Blue");
             if (b != null)
-                light.Blue = float.Parse(b.Value);
+                light.Blue = float.Parse(b.Value, CultureInfo.InvariantCulture);
 
             XAttribute i = root.Attribute("Intensity");
             if (i != null)
-                light.Intensity = float.Parse(i.Value);
+                light.Intensity = float.Parse(i.Value, CultureInfo.InvariantCulture);
 
             XElement pos = root.Element("Pos");
             if (pos != null)
@@ -615,16 +616,16 @@ namespace Billiards
 
             XAttribute x = root.Attribute("X");
             if (x != null)
-                vector.X = float.Parse(x.Value);
+                vector.X = float.Parse(x.Value, CultureInfo.InvariantCulture);
             XAttribute y = root.Attribute("Y");
             // The XML "Y" attribute is stored in Vector3.Z and "Z" in Vector3.Y, so files list the
             // table plane as X/Y with height as Z, while XNA uses Y as up. For example, X=1 Y=2
             // Z=3 loads as (1, 3, 2).
             if (y != null)
-                vector.Z = float.Parse(y.Value);
+                vector.Z = float.Parse(y.Value, CultureInfo.InvariantCulture);
             XAttribute z = root.Attribute("Z");
             if (z != null)
-                vector.Y = float.Parse(z.Value);
+                vector.Y = float.Parse(z.Value, CultureInfo.InvariantCulture);
 
             return vector;
         }

@@ -116,6 +116,19 @@ namespace Billiards.Tests
             Func<BilliardGame, Vector3> white = game => game.Balls[ProxyID.WhiteBall].Body.Position;
             Vector3 headSpot = driver.Call(white);
 
+            // With no ball on its line, the aim at the head cushion ends at the bed's edge.
+            driver.Do(game =>
+            {
+                Player player = game.GetTurnPlayer();
+                Shot shot = player.Shot;
+                Shot back = shot;
+                back.Heading = MathHelper.Pi;
+                player.Shot = back;
+                player.UpdateHint();
+                Assert.Equal(game.BedBoundary.Left, player.HintBall.X, 2);
+                player.Shot = shot;
+            });
+
             // Ball in hand on the break: along the head string and back, never towards the rack.
             Hold("LX", 1.0f, 10);
             Vector3 aside = driver.Call(white);
@@ -318,10 +331,20 @@ namespace Billiards.Tests
                 game.OnNotify(Message.REQUEST_CHANGE_TURN, (int)MatchStatusType.None, 0);
                 Shot pushOut = computer.Shot;
 
+                // Ball 1 pots only at cuts near 90 degrees, ball 3 still lies behind ball 11: it
+                // pushes out at ball 1, the first of its balls with a clear line.
+                Arrange(game, BallGroup.Stripes, BallGroup.Solids,
+                    (ProxyID.WhiteBall, -40, 0), (ProxyID.Ball1, -35, 46), (ProxyID.Ball11, -20, 0), (ProxyID.Ball3, 20, 0));
+                RuleTurnStatus status = game.RuleTurnStatus;
+                status.TurnPlayerIndex = PlayerIndex.Two;
+                game.RuleTurnStatus = status;
+                computer.OnNotify(Message.ZOOM_IN, 0, 0);
+                Shot thinCut = computer.Shot;
+
                 // Ball 3 straight before the side pocket, ball 5 at a cut: it takes ball 3.
                 Arrange(game, BallGroup.Stripes, BallGroup.Solids,
                     (ProxyID.WhiteBall, 0, -20), (ProxyID.Ball3, 0, 20), (ProxyID.Ball5, -30, 20));
-                RuleTurnStatus status = game.RuleTurnStatus;
+                status = game.RuleTurnStatus;
                 status.TurnPlayerIndex = PlayerIndex.Two;
                 game.RuleTurnStatus = status;
                 GameDriver.Set(computer, "difficulty", GameDifficulty.Easy);
@@ -329,11 +352,13 @@ namespace Billiards.Tests
                 Shot easy = computer.Shot;
                 GameDriver.Set(computer, "difficulty", GameDifficulty.Hard);
                 computer.OnNotify(Message.ZOOM_IN, 0, 0);
-                return (pushOut, easy, hard: computer.Shot, turn: game.RuleTurnStatus.TurnPlayerIndex);
+                return (pushOut, thinCut, easy, hard: computer.Shot, turn: game.RuleTurnStatus.TurnPlayerIndex);
             });
             Assert.Equal(PlayerIndex.Two, aims.turn);
             Assert.Equal(0, aims.pushOut.Heading, 4);
             Assert.Equal(60, aims.pushOut.Strength, 3);
+            Assert.Equal(Math.Atan2(-46, 5), aims.thinCut.Heading, 4);
+            Assert.Equal(new Vector2(5, 46).Length(), aims.thinCut.Strength, 3);
             Assert.Equal(-MathHelper.PiOver2, aims.hard.Heading, 4);
             Assert.Equal(driver.Call(game => game.Proxy.SimParams.DefaultStrength), aims.hard.Strength, 3);
             Assert.InRange(aims.easy.Heading - aims.hard.Heading, 0, 0.1f);
@@ -461,6 +486,21 @@ namespace Billiards.Tests
             driver.WaitFrames(30);
             driver.Press(1, "A");
             driver.WaitUntil(game => GameDriver.ActiveMenu(game) == Menu.LuckyDraw, 10);
+            // The draw is seeded from the game time: from seed to seed any prize can come last.
+            int lastPrizes = driver.Call(game =>
+            {
+                GameTime time = GameDriver.Get<GameTime>(game, "timeStep");
+                HashSet<string> last = new HashSet<string>();
+                for (int seed = 0; seed < 20; seed++)
+                {
+                    GameDriver.Set(game, "timeStep", new GameTime(TimeSpan.FromMilliseconds(seed), TimeSpan.Zero));
+                    GameDriver.Invoke(game, "uiMenu_VisibleChanged", GameDriver.Menus(game)[Menu.LuckyDraw], null);
+                    last.Add(GameDriver.Get<Button[]>(game, "uiLuckyDrawItems")[5].Text);
+                }
+                GameDriver.Set(game, "timeStep", time);
+                return last.Count;
+            });
+            Assert.True(lastPrizes > 1);
             driver.WaitFrames(30);
             driver.Press(1, "A");
             string card = driver.Call(game => GameDriver.Get<Button[]>(game, "uiLuckyDrawItems").Single(item => item.Visible).Text);

@@ -105,6 +105,9 @@ namespace Billiards.Tests
                 driver.Press(2, "A");
                 Assert.Equal("QUADRANT 2", driver.Call(game => GameDriver.Get<Button>(game, "uiSelectPlayer2").Text.Trim()));
             });
+            // Both seats' gamertags stand in the turn status that the other side is sent.
+            Assert.Equal(driver.Call(game => (game.Players[PlayerIndex.One].Profile.Gamertag, game.Players[PlayerIndex.Two].Profile.Gamertag)),
+                driver.Call(game => (game.RuleTurnStatus.PlayerOneTag, game.RuleTurnStatus.PlayerTwoTag)));
             var controllers = driver.Call(game => game.Players.Values.OfType<BilliardHumanPlayer>().Select(player => player.ControllerIndex).ToArray());
             Assert.Equal(new[] { PlayerIndex.One, PlayerIndex.Two }, controllers);
             Assert.Equal(MediaState.Playing, driver.Call(game => MediaPlayer.State));
