@@ -61,7 +61,7 @@ namespace Billiards.Tests
 
         /// <summary>
         /// Pulls the right trigger between two frames: the game reads the pad twice a frame
-        /// (BilliardGame.3.cs:23 and :222), and a pull between the two reads fires no shot.
+        /// (BilliardGame.InputAndDrawing.cs:23 and :222), and a pull between the two reads fires no shot.
         /// </summary>
         private void Shoot(int pad)
         {
