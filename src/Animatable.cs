@@ -88,9 +88,9 @@ namespace Billiards
             AnimatableMode mode = AnimatableMode.Stay, float stayDuration = 0)
         {
             this.owner = owner;
-            this.loValue = (Vector4)lo.ToVector4();
-            this.hiValue = (Vector4)hi.ToVector4();
-            this.defaultValue = (Vector4)def.ToVector4();
+            this.loValue = lo.ToVector4();
+            this.hiValue = hi.ToVector4();
+            this.defaultValue = def.ToVector4();
             this.inDuration = 0.5f;
             this.stayDuration = stayDuration;
             this.outDuration = 0.5f;

@@ -355,7 +355,7 @@ namespace Billiards
                     Vector3.UnitX, headingVector);
                 // Acos only yields [0, pi]; the sign from the cross product's Y component extends
                 // the heading to (-pi, pi] around the up axis.
-                float theta = (float)System.Math.Acos((double)dotproduct);
+                float theta = (float)System.Math.Acos(dotproduct);
 
                 // to decide if the heading is clockwise or counter clockwise
                 Vector3 cross = Vector3.Cross(Vector3.UnitX, headingVector);
@@ -452,7 +452,7 @@ namespace Billiards
             ProxyID targetBallId = firstBallId; 
             bool success = false;
             Vector3 whiteBallPos = mGame.Balls[ProxyID.WhiteBall].Body.Position;
-            Vector3 ballPos = mGame.Balls[targetBallId].Body.Position;;
+            Vector3 ballPos = mGame.Balls[targetBallId].Body.Position;
 
             // Determine whether we can hit something.
             for (ProxyID i = firstBallId; i <= lastBallId; i++)
@@ -468,8 +468,8 @@ namespace Billiards
                 for (ProxyID bid = ProxyID.Ball1; (int)bid <= 15;
                     bid++)
                 {
-                    if ((int)bid >= (int)firstBallId &&
-                        (int)bid <= (int)lastBallId)
+                    if (bid >= firstBallId &&
+                        bid <= lastBallId)
                         continue;
                     ballPos = mGame.Balls[i].Body.Position;
                     if (this.CheckShotClearance(

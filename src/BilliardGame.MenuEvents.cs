@@ -267,8 +267,8 @@ namespace Billiards
                 uiHelpOption.Focused = true;
                 // Children 7 and 8 of the Options panel are the horizontal and vertical invert
                 // buttons. Reordering the Options controls breaks this lookup.
-                Control control1 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(7);
-                Control control2 = ((Window)uiMenuTable[Menu.Options]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(8);
+                Control control1 = uiMenuTable[Menu.Options].Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(7);
+                Control control2 = uiMenuTable[Menu.Options].Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(8);
 
                 // Invert settings belong to the first human player's profile. With no human player
                 // the labels show "---".
@@ -388,7 +388,7 @@ namespace Billiards
                 }
                 // This reaches the title label by position inside the window, so it depends on the
                 // title being the first control added in InitializeNeoforceLuckyDraw.
-                Animatable uiLuckyDrawAnimatable = ((Window)uiMenuTable[Menu.LuckyDraw]).Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(0).Tag as Animatable;
+                Animatable uiLuckyDrawAnimatable = uiMenuTable[Menu.LuckyDraw].Controls.ElementAt<Control>(0).Controls.ElementAt<Control>(0).Tag as Animatable;
                 uiLuckyDrawAnimatable.State = Billiards.AnimationState.In;
 
                 // The first focused card is picked with the same seeded generator as the shuffle.
@@ -438,14 +438,14 @@ namespace Billiards
 
         void uiResumeGameOption_Click(object sender, EventArgs e)
         {
-            Animatable animatable = ((Window)uiMenuTable[Menu.Options]).Tag as Animatable;
+            Animatable animatable = uiMenuTable[Menu.Options].Tag as Animatable;
             animatable.State = Billiards.AnimationState.Out;
 
             // Returning from Options reopens the menu that was showing before it, unless there was
             // none.
             if (lastMenu != Menu.Off && lastMenu != Menu.Options)
             {
-                ((Window)uiMenuTable[lastMenu]).Visible = true;
+                uiMenuTable[lastMenu].Visible = true;
             }
 
             ResumeGame();
@@ -473,25 +473,25 @@ namespace Billiards
             // Either A or B closes Help.
             if (e.Button == GamePadButton.A || e.Button == GamePadButton.B)
             {
-                Animatable animatable = ((Window)uiMenuTable[Menu.Help]).Tag as Animatable;
+                Animatable animatable = uiMenuTable[Menu.Help].Tag as Animatable;
                 animatable.State = Billiards.AnimationState.Out;
             }
         }
 
         void uiHelpOption_Click(object sender, EventArgs e)
         {
-            ((Window)uiMenuTable[Menu.Help]).Visible = true;
+            uiMenuTable[Menu.Help].Visible = true;
         }
 
         void uiCredits_Click(object sender, EventArgs e)
         {
-            Animatable animatable = ((Window)uiMenuTable[Menu.Credits]).Tag as Animatable;
+            Animatable animatable = uiMenuTable[Menu.Credits].Tag as Animatable;
             animatable.State = Billiards.AnimationState.Out;
         }
 
         void uiCreditsOption_Click(object sender, EventArgs e)
         {
-            ((Window)uiMenuTable[Menu.Credits]).Visible = true;
+            uiMenuTable[Menu.Credits].Visible = true;
         }
         
         void uiInvertHorizontal_Click(object sender, EventArgs e)

@@ -51,8 +51,7 @@ namespace Billiards
                 gameConfigurationField.ControllerIDs[1] = (byte)defaultControllerIndex;
                 NetworkManager.Instance.QuickStartMultiplayer();
                 lastMenu = Menu.Off;
-                ShowText(FontSize.Heading3, "THE GAME WILL START\r\nMOMENTARILY...", new object[]
-                {""});
+                ShowText(FontSize.Heading3, "THE GAME WILL START\r\nMOMENTARILY...", "");
                 // The menu controls are addressed by position, so reordering them changes which
                 // buttons are shown here. Control 3 becomes the cancel option while matchmaking
                 // runs.

@@ -190,7 +190,7 @@ namespace Billiards
             Window.AllowUserResizing = true;
 
             float aspectRatio = (float)Graphics.GraphicsDevice.Viewport.Width /
-                (float)Graphics.GraphicsDevice.Viewport.Height;
+                Graphics.GraphicsDevice.Viewport.Height;
             projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45.0f), aspectRatio, 1.0f, 10000.0f);
 

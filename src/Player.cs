@@ -951,13 +951,12 @@ namespace Billiards
 
         public virtual void ResetCamera()
         {
-            Camera temp = new Camera
+            Camera = new Camera
             {
                 Position = Proxy.View.ZoomOut,
                 Target = Vector3.Zero,
                 UpVector = Vector3.Up
             };
-            Camera = temp;
         }
 
         public virtual void UpdateCamera()
