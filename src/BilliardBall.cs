@@ -332,7 +332,7 @@ namespace Billiards
 
                     // In the YellowAndRed type every numbered ball uses the flag texture, while
                     // the cue ball keeps its default.
-                    effect.Parameters["Texture"].SetValue(id != 0 && balltype == BallType.YellowAndRed ?
+                    effect.Parameters["Texture"].SetValue(id != ProxyID.WhiteBall && balltype == BallType.YellowAndRed ?
                         FlagTextures[id] : DefaultTextures[id]);
 
                     effect.Parameters["EmissiveColor"].SetValue(highlightAnimatable.GetVector3Value());

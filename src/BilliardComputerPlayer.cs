@@ -55,7 +55,7 @@ namespace Billiards
             {
                 BitArray pottableBallList = new BitArray(16, false);
 
-                if (mGame.RuleTurnStatus.PottedBallBitset[0])
+                if (mGame.RuleTurnStatus.PottedBallBitset[(int)ProxyID.WhiteBall])
                     return pottableBallList;
 
                 ProxyID firstBallId = ProxyID.WhiteBall;
@@ -162,7 +162,7 @@ namespace Billiards
                 // Starting at 0.1 rather than 0 rejects near-90-degree cuts; if no ball beats it,
                 // the computer pushes out.
                 float maximumDotProduct = 0.1f;
-                for (ProxyID i = ProxyID.WhiteBall; (int)i <= 15; i++)
+                for (ProxyID i = ProxyID.WhiteBall; i <= ProxyID.Ball15; i++)
                 {
                     // Each candidate starts from a copy, so a rejected ball never changes
                     // shotField.
@@ -465,7 +465,7 @@ namespace Billiards
                 if (!success) targetBallId = i;
                 // Clearance is tested with the target ball itself as the ball to ignore, so the
                 // line to its centre is blocked only by the other balls.
-                for (ProxyID bid = ProxyID.Ball1; (int)bid <= 15;
+                for (ProxyID bid = ProxyID.Ball1; bid <= ProxyID.Ball15;
                     bid++)
                 {
                     if (bid >= firstBallId &&

@@ -507,10 +507,10 @@ namespace Billiards
                 BEPU.Entities.Prefabs.Capsule bumper = new BEPU.Entities.Prefabs.Capsule(cushion.Begin + 0.5f * direction,
                     direction.Length(), Proxy.SimParams.CushionRadius);
                 bumper.Material.StaticFriction = bumper.Material.KineticFriction = 0.0f;
-                // Cushions with an ID above 27 bounce at 0.2 and all others at 1.0; the cut-off is
-                // a position in the cushion ID enum, so reordering that enum changes which
+                // The jaws, the IDs after Cushion6, bounce at 0.2 and the cushions at 1.0; the
+                // cut-off is a position in the ID enum, so reordering that enum changes which
                 // cushions are soft.
-                bumper.Material.Bounciness = (int)cushion.ID > 27 ? 0.2f : 1.0f;
+                bumper.Material.Bounciness = cushion.ID > ProxyID.Cushion6 ? 0.2f : 1.0f;
 
                 direction.Normalize();
                 Vector3 axis = Vector3.Cross(Vector3.Up, direction);

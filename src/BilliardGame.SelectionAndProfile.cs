@@ -149,7 +149,7 @@ namespace Billiards
             // The leading spaces leave room for the button's icon, as on the other selector
             // buttons. Incrementing the enum past its last value relies on ItemsConfiguration to
             // wrap it.
-            button.Text = "            " +
+            button.Text = indent +
                 EnumStrings.TableSizeName[(int)ItemsConfiguration.TableSize];
         }
 
@@ -167,7 +167,7 @@ namespace Billiards
                 uiSelectStripeFlag.Visible = false;
             }
             Button button = sender as Button;
-            button.Text = "            " +
+            button.Text = indent +
                 EnumStrings.BallTypeName[(int)ItemsConfiguration.BallType];
         }
 
@@ -192,13 +192,13 @@ namespace Billiards
                 // applies only against the computer.
                 gameConfigurationField.LocalGamerIDs = new byte[]
                 {32, 32};
-                button.Text = "            MULTIPLAYER";
+                button.Text = indent + "MULTIPLAYER";
                 uiSelectPlayer1.Focused = true;
                 uiSelectDifficulty.Visible = false;
             } else {
                 gameConfigurationField.LocalGamerIDs = new byte[]
                 {32, 0};
-                button.Text = "            SINGLE PLAYER";
+                button.Text = indent + "SINGLE PLAYER";
                 uiSelectDifficulty.Visible = true;
             }
         }
@@ -209,7 +209,7 @@ namespace Billiards
             }
             gameConfigurationField.ControllerIDs[0] = (byte)e.PlayerIndex;
             // PlayerIndex starts at zero, so controller One is labelled QUADRANT 1.
-            uiSelectPlayer1.Text = "            QUADRANT " + ((int)e.PlayerIndex + 1);
+            uiSelectPlayer1.Text = indent + "QUADRANT " + ((int)e.PlayerIndex + 1);
             uiSelectPlayer2.Focused = true;
         }
 
@@ -218,7 +218,7 @@ namespace Billiards
                 return;
             }
             gameConfigurationField.ControllerIDs[1] = (byte)e.PlayerIndex;
-            uiSelectPlayer2.Text = "            QUADRANT " + ((int)e.PlayerIndex + 1);
+            uiSelectPlayer2.Text = indent + "QUADRANT " + ((int)e.PlayerIndex + 1);
             uiSelectConfirm.Focused = true;
         }
 
@@ -463,7 +463,7 @@ namespace Billiards
                     string.Format("{0}", gamertag.ToUpper());
                 // When the name matches a player type label rather than a real gamertag, dashes
                 // are shown in place of score, level and tokens.
-                if (gamertag.ToUpper() == EnumStrings.PlayerType[1]) {
+                if (gamertag.ToUpper() == EnumStrings.PlayerType[(int)PlayerType.Computer]) {
                     tag[GamerLabel.ScoreValue1].Text = "---";
                     tag[GamerLabel.LevelValue1].Text = "---";
                     tag[GamerLabel.TokenValue1].Text = "---";
@@ -479,7 +479,7 @@ namespace Billiards
                 tag = uiGameHud.Tag as Dictionary<GamerLabel, Label>;
                 tag[GamerLabel.Tag2].Text =
                     string.Format("{0}", gamertag.ToUpper());
-                if (gamertag.ToUpper() == EnumStrings.PlayerType[1]) {
+                if (gamertag.ToUpper() == EnumStrings.PlayerType[(int)PlayerType.Computer]) {
                     tag[GamerLabel.ScoreValue2].Text = "---";
                     tag[GamerLabel.LevelValue2].Text = "---";
                     tag[GamerLabel.TokenValue2].Text = "---";
@@ -499,7 +499,7 @@ namespace Billiards
             // loop stops once the remainder is below the next level's cost. It also stops when the
             // next level is missing from the table or the counter reaches 10. A negative result is
             // possible if the total is smaller than the first level's cost.
-            for (ExpLevel item = ExpLevel.L1; (int)item < 10; item++) {
+            for (ExpLevel item = ExpLevel.L1; item < ExpLevel.Count; item++) {
                 point -= Statistics.PointPerLevel[item];
                 level = (int)item;
                 ExpLevel key = item + 1;

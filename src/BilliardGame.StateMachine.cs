@@ -479,7 +479,7 @@ namespace Billiards
                 direction.Normalize();
                 Vector3 axis = Vector3.Cross(Vector3.Up, direction);
                 axis.Normalize();
-                physicalCushion.Orientation = Quaternion.CreateFromAxisAngle(axis, (float)Math.PI / 2.0f);
+                physicalCushion.Orientation = Quaternion.CreateFromAxisAngle(axis, MathHelper.PiOver2);
             }
 
             // initialize pockets of physics engine

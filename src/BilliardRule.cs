@@ -188,7 +188,7 @@ namespace Billiards
 
             // Cue ball and 8 both potted in one shot loses the match, even if WonMatch was set on
             // the 8.
-            if (turnStatus.PottedBallBitset[0] && turnStatus.PottedBallBitset[8])
+            if (turnStatus.PottedBallBitset[(int)ProxyID.WhiteBall] && turnStatus.PottedBallBitset[(int)ProxyID.Ball8])
             {
                 turnStatus.Status = MatchStatusType.LossMatch;
             }
@@ -261,7 +261,7 @@ namespace Billiards
                 game.RespotBall(ProxyID.WhiteBall);
                 // The cue ball is respotted and its potted flag cleared, so the cue-and-8 loss
                 // test does not fire on a later shot.
-                turnStatus.PottedBallBitset[0] = false;
+                turnStatus.PottedBallBitset[(int)ProxyID.WhiteBall] = false;
                 status = MatchStatusType.Foul;
             }
             else if ((turnStatus.Status & MatchStatusType.WonMatch) > 0)

@@ -24,7 +24,7 @@ namespace Billiards
             get
             {
                 // The table is filled on first access, and every key from L1 to L10 must be
-                // present. GetExpLevelAndPoint indexes every level below RIP, so a missing key
+                // present. GetExpLevelAndPoint indexes every level below Count, so a missing key
                 // would throw KeyNotFoundException.
                 if (pointPerLevel.Count == 0)
                 {
@@ -50,7 +50,7 @@ namespace Billiards
             {
                 point -= PointPerLevel[i];
                 level = (int)i;
-                // For the last level there is no next key, so the loop carries on until RIP
+                // For the last level there is no next key, so the loop carries on until Count
                 // without breaking.
                 ExpLevel key = i + 1;
                 if (PointPerLevel.ContainsKey(key) && point < PointPerLevel[key])
@@ -156,9 +156,9 @@ namespace Billiards
             //the right trigger sends a button press
             if (triggers.Right > 0.0f)
             {
-                // 1 << 22 is the button mask sent with PRESS_BUTTON when the right trigger is
+                // The right trigger's button mask is sent with PRESS_BUTTON when the trigger is
                 // pulled.
-                mGame.DispatchEvent(new MessageEventArgs(Message.PRESS_BUTTON, 1 << 22, 0));
+                mGame.DispatchEvent(new MessageEventArgs(Message.PRESS_BUTTON, (int)Microsoft.Xna.Framework.Input.Buttons.RightTrigger, 0));
             }
             base.OnGamePadPropertyChanged(triggers);
         }
