@@ -108,7 +108,7 @@ namespace Billiards
                 return;
             }
             (uiMenuTable[Menu.SelectItems].Tag as Animatable).State = AnimationState.Out;
-            if (!uiSelectPlayer1.Visible && !uiSelectPlayer1.Visible) {
+            if (!uiSelectPlayer1.Visible && !uiSelectPlayer2.Visible) {
                 // The single player branch uses one local gamer with code 32 and a second slot of
                 // 0, and the pressing controller drives play.
                 gameConfigurationField.LocalGamerIDs = new byte[]
