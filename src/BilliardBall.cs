@@ -453,7 +453,7 @@ namespace Billiards
         {
             if (!visible) return;
 
-            // Network resynchrononization
+            // Network resynchronization
             if (desiredTimeSpan > TimeSpan.Zero)
             {
                 // A frame longer than the correction time left (a 10 ms pulse against 16 ms

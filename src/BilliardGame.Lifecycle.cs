@@ -218,11 +218,11 @@ namespace Billiards
 
             Components.Add(new GamerServicesComponent(this));
 
-            ControllerConnectionComponent controllerComponenet =
+            ControllerConnectionComponent controllerComponent =
                 new ControllerConnectionComponent(this);
-            controllerComponenet.Connected += Controller_Connected;
-            controllerComponenet.Disconnected += Controller_Disconnected;
-            Components.Add(controllerComponenet);
+            controllerComponent.Connected += Controller_Connected;
+            controllerComponent.Disconnected += Controller_Disconnected;
+            Components.Add(controllerComponent);
 
             Components.Add(NetworkManager.Instance);
             NetworkSession.InviteAccepted += (sender, e) => NetworkManager.Instance.HandleAcceptInvite(NetworkManager.Instance, e);

@@ -590,8 +590,8 @@ namespace Billiards
             uiLevelUpImage.SizeMode = SizeMode.Stretched;
             uiLevelUpImage.Click += uiLevelUpClose_Click;
 
-                // The window's Tag is the Animatable that drives its fade in and out.
-                Window window = new Window(Manager);
+            // The window's Tag is the Animatable that drives its fade in and out.
+            Window window = new Window(Manager);
             window.Name = Menu.LevelUp.ToString();
             window.Center();
             window.Alpha = 192;

@@ -65,7 +65,7 @@ namespace Billiards
                 this.shotPitchControlRectangle.Y = control.Top + 255;
             }
 
-            //7) further recurssion if we have the child controls
+            //7) further recursion if we have the child controls
             for (int i = 0; i < element.Elements().Count(); i++)
             {
                 // XML children are matched to controls by position, so the order controls are

@@ -32,7 +32,7 @@ namespace Billiards
             return last;
         } }
 
-        private const float safeAreaPropotion = 0.9f;
+        private const float safeAreaProportion = 0.9f;
         private const uint bedTextureColorKey = 0xFFD2CC3Fu; //colour code for the table bed image
 
         private MessageEventArgs updateEvent = new MessageEventArgs(Message.UPDATE, 0, 0);

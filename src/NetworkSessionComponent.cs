@@ -256,7 +256,7 @@ namespace Billiards
             }
         }
 
-        #region NEW COMM
+        #region Send data
 
         /// <summary>
         /// Player packets read in order as CommandType.Player, the command, the PacketType,

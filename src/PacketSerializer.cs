@@ -11,7 +11,7 @@ namespace Billiards
     /// </summary>
     public class PacketSerializer
     {
-        #region Primative Types
+        #region Primitive Types
 
         #region ProxyID Serializers
 

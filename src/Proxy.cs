@@ -70,7 +70,7 @@ namespace Billiards
         public float Angle;
 
         /// <summary>
-        /// Retruns an independent copy of this object.
+        /// Returns an independent copy of this object.
         /// </summary>
         public object Copy()
         {

@@ -13,7 +13,7 @@ namespace Billiards.Components
         /// <summary>
         /// Proportion of the display treated as the safe drawing area.
         /// </summary>
-        const float safeAreaPropotion = 0.9f;
+        const float safeAreaProportion = 0.9f;
         ProxyID id;
         Texture2D defaultTexture;
         Texture2D customTexture;

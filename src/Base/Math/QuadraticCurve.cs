@@ -61,7 +61,7 @@ namespace Billiards.Base.Math
                     // the Bézier basis at t = 0.5 the weights are [0.25, 0.5, 0.25].
                     matrixTB[i] += matrixT[j] * basisMatrix[j, i];
                 }
-                // step 3: evaluate curse against control points
+                // step 3: evaluate curve against control points
                 // assign w to curve
                 result.X += matrixTB[i] * controlPoints[i].W * controlPoints[i].X;
                 result.Y += matrixTB[i] * controlPoints[i].W * controlPoints[i].Y;
@@ -104,7 +104,7 @@ namespace Billiards.Base.Math
                 {
                     matrixTB[i] += matrixT[j] * basisMatrix[j, i];
                 }
-                // step 3: evaluate curse against control points
+                // step 3: evaluate curve against control points
                 // assign w to curve
                 result.X += matrixTB[i] * controlPoints[i].W * controlPoints[i].X;
                 result.Y += matrixTB[i] * controlPoints[i].W * controlPoints[i].Y;
