@@ -560,7 +560,7 @@ namespace Billiards
         internal static void ChangeBallTextures(BallGroup group)
         {
             Nationality which = Nationality.None;
-            Texture2D inverse = null;
+            Texture2D canvas = null;
             // Solids is checked explicitly; every other group, Open and Eight included, falls to
             // the stripe branch.
             ProxyID begin, end;
@@ -568,7 +568,7 @@ namespace Billiards
             {
                 FlagSolid++;
                 which = FlagSolid;
-                inverse = FlagSolidTexture;
+                canvas = FlagSolidTexture;
                 begin = ProxyID.Ball1;
                 end = ProxyID.Ball7;
             }
@@ -576,15 +576,15 @@ namespace Billiards
             {
                 FlagStripe++;
                 which = FlagStripe;
-                inverse = FlagStripeTexture;
+                canvas = FlagStripeTexture;
                 begin = ProxyID.Ball9;
                 end = ProxyID.Ball15;
             }
 
-            int width = inverse.Width;
-            int height = inverse.Height;
-            uint[] inverseData = new uint[width * height];
-            inverse.GetData<uint>(inverseData);
+            int width = canvas.Width;
+            int height = canvas.Height;
+            uint[] canvasData = new uint[width * height];
+            canvas.GetData<uint>(canvasData);
 
             uint[] flagData = new uint[width * height];
             // When no flag is set, flagData stays zero and every pixel is taken from the base
@@ -604,7 +604,7 @@ namespace Billiards
                         if (which == Nationality.None ||
                             flagData[p] == FlagColorKey.PackedValue)
                         {
-                            texData[p] = inverseData[p];
+                            texData[p] = canvasData[p];
                         }
                         else
                         {

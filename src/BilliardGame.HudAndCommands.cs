@@ -152,33 +152,33 @@ namespace Billiards
         /// </summary>
         private void SelectTableColor()
         {
-            uint[] color = new uint[bedDefaultTexture.Width * bedDefaultTexture.Height];
-            bedDefaultTexture.GetData<uint>(color);
-            Color iter = Color.Black;
+            uint[] pixels = new uint[bedDefaultTexture.Width * bedDefaultTexture.Height];
+            bedDefaultTexture.GetData<uint>(pixels);
+            Color pixel = Color.Black;
             for (int t = 0; t < bedDefaultTexture.Height; t++)
                 for (int i = 0; i < bedDefaultTexture.Width; i++)
                 {
-                    iter.PackedValue = color[t * bedDefaultTexture.Width + i];
+                    pixel.PackedValue = pixels[t * bedDefaultTexture.Width + i];
                     // Only pixels with R differing from both G and B are recoloured; greys and
                     // pixels with R equal to G or B keep their original value.
-                    if (iter.R != iter.G && iter.R != iter.B) // Not gray
+                    if (pixel.R != pixel.G && pixel.R != pixel.B) // Not gray
                     {
-                        Color tableColor = iter;
+                        Color tableColor = pixel;
                         tableColor.PackedValue = tableColorOptions[ItemsConfiguration.TableColorIndex];
                         // Brightness scale from the original pixel: a channel sum of 381 (e.g. 127
                         // each) keeps the chosen table colour as is, darker pixels darken it, and
                         // brighter ones scale it past 1.
-                        float fixing = (iter.R + iter.G + iter.B) / 381.0f;
-                        iter = Color.Multiply(tableColor, fixing);
+                        float brightness = (pixel.R + pixel.G + pixel.B) / 381.0f;
+                        pixel = Color.Multiply(tableColor, brightness);
                         // Alpha is forced back to opaque because the multiply also scales alpha.
-                        iter.A = 255;
-                        color[t * bedDefaultTexture.Width + i] = iter.PackedValue;
+                        pixel.A = 255;
+                        pixels[t * bedDefaultTexture.Width + i] = pixel.PackedValue;
                     }
                 }
             // The previous texture is released before a new one is created.
             if (this.bedCustomTexture != null) this.bedCustomTexture.Dispose();
             this.bedCustomTexture = new Texture2D(base.GraphicsDevice, bedDefaultTexture.Width, bedDefaultTexture.Height);
-            this.bedCustomTexture.SetData<uint>(color);
+            this.bedCustomTexture.SetData<uint>(pixels);
             uiSelectTable.Text = indent + tableColorOptionNames[ItemsConfiguration.TableColorIndex];
         }
 

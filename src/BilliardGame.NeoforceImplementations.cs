@@ -210,73 +210,73 @@ namespace Billiards
             Manager.Add(uiMenu);
             uiMenuTable[Menu.Results] = uiMenu;
 
-            Label uiScoreTitle = new Label(Manager);
-            uiScoreTitle.TextColor = Color.LightSeaGreen;
-            uiMenu.Add(uiScoreTitle);
+            Label uiResultsTitle = new Label(Manager);
+            uiResultsTitle.TextColor = Color.LightSeaGreen;
+            uiMenu.Add(uiResultsTitle);
 
-            Label uiWinTitle = new Label(Manager);
-            uiWinTitle.TextColor = Color.LightSeaGreen;
-            uiMenu.Add(uiWinTitle);
+            Label uiPlayer1Name = new Label(Manager);
+            uiPlayer1Name.TextColor = Color.LightSeaGreen;
+            uiMenu.Add(uiPlayer1Name);
 
-            Label uiTimeLabel1 = new Label(Manager);
-            uiTimeLabel1.TextColor = Color.White;
-            uiMenu.Add(uiTimeLabel1);
+            Label uiPottedLabel1 = new Label(Manager);
+            uiPottedLabel1.TextColor = Color.White;
+            uiMenu.Add(uiPottedLabel1);
 
-            Label uiHittingWhiteDreaderLabel1 = new Label(Manager);
-            uiHittingWhiteDreaderLabel1.TextColor = Color.White;
-            uiMenu.Add(uiHittingWhiteDreaderLabel1);
+            Label uiShotsLabel1 = new Label(Manager);
+            uiShotsLabel1.TextColor = Color.White;
+            uiMenu.Add(uiShotsLabel1);
 
-            Label uiScratchesLabel1 = new Label(Manager);
-            uiScratchesLabel1.TextColor = Color.White;
-            uiMenu.Add(uiScratchesLabel1);
+            Label uiFoulsLabel1 = new Label(Manager);
+            uiFoulsLabel1.TextColor = Color.White;
+            uiMenu.Add(uiFoulsLabel1);
 
-            Label uiMoveForwardActualLabel2 = new Label(Manager);
+            Label uiPottedValue1 = new Label(Manager);
             // Labels aligned MiddleRight are the ones later gathered into uiResult1 and uiResult2
             // for the two players' values.
-            uiMoveForwardActualLabel2.Alignment = Alignment.MiddleRight;
-            uiMoveForwardActualLabel2.TextColor = Color.White;
-            uiMenu.Add(uiMoveForwardActualLabel2);
+            uiPottedValue1.Alignment = Alignment.MiddleRight;
+            uiPottedValue1.TextColor = Color.White;
+            uiMenu.Add(uiPottedValue1);
 
-            Label uiSpinShot = new Label(Manager);
-            uiSpinShot.Alignment = Alignment.MiddleRight;
-            uiSpinShot.TextColor = Color.White;
-            uiMenu.Add(uiSpinShot);
+            Label uiShotsValue1 = new Label(Manager);
+            uiShotsValue1.Alignment = Alignment.MiddleRight;
+            uiShotsValue1.TextColor = Color.White;
+            uiMenu.Add(uiShotsValue1);
 
-            Label uiHittingBlackBallEarlyWinLabel1 = new Label(Manager);
-            uiHittingBlackBallEarlyWinLabel1.Alignment = Alignment.MiddleRight;
-            uiHittingBlackBallEarlyWinLabel1.TextColor = Color.White;
-            uiMenu.Add(uiHittingBlackBallEarlyWinLabel1);
+            Label uiFoulsValue1 = new Label(Manager);
+            uiFoulsValue1.Alignment = Alignment.MiddleRight;
+            uiFoulsValue1.TextColor = Color.White;
+            uiMenu.Add(uiFoulsValue1);
 
-            Label uiTimeLabel2 = new Label(Manager);
-            uiTimeLabel2.TextColor = Color.LightSeaGreen;
-            uiMenu.Add(uiTimeLabel2);
+            Label uiPlayer2Name = new Label(Manager);
+            uiPlayer2Name.TextColor = Color.LightSeaGreen;
+            uiMenu.Add(uiPlayer2Name);
 
-            Label uiHittingWhiteDreaderLabel2 = new Label(Manager);
-            uiHittingWhiteDreaderLabel2.TextColor = Color.White;
-            uiMenu.Add(uiHittingWhiteDreaderLabel2);
+            Label uiPottedLabel2 = new Label(Manager);
+            uiPottedLabel2.TextColor = Color.White;
+            uiMenu.Add(uiPottedLabel2);
 
-            Label uiScratchesLabel2 = new Label(Manager);
-            uiScratchesLabel2.TextColor = Color.White;
-            uiMenu.Add(uiScratchesLabel2);
+            Label uiShotsLabel2 = new Label(Manager);
+            uiShotsLabel2.TextColor = Color.White;
+            uiMenu.Add(uiShotsLabel2);
 
-            Label uiInfoLabel2 = new Label(Manager);
-            uiInfoLabel2.TextColor = Color.White;
-            uiMenu.Add(uiInfoLabel2);
+            Label uiFoulsLabel2 = new Label(Manager);
+            uiFoulsLabel2.TextColor = Color.White;
+            uiMenu.Add(uiFoulsLabel2);
 
-            Label uiHittingWhiteActualLabel2 = new Label(Manager);
-            uiHittingWhiteActualLabel2.Alignment = Alignment.MiddleRight;
-            uiHittingWhiteActualLabel2.TextColor = Color.White;
-            uiMenu.Add(uiHittingWhiteActualLabel2);
+            Label uiPottedValue2 = new Label(Manager);
+            uiPottedValue2.Alignment = Alignment.MiddleRight;
+            uiPottedValue2.TextColor = Color.White;
+            uiMenu.Add(uiPottedValue2);
 
-            Label uiCuePowerLabel2 = new Label(Manager);
-            uiCuePowerLabel2.Alignment = Alignment.MiddleRight;
-            uiCuePowerLabel2.TextColor = Color.White;
-            uiMenu.Add(uiCuePowerLabel2);
+            Label uiShotsValue2 = new Label(Manager);
+            uiShotsValue2.Alignment = Alignment.MiddleRight;
+            uiShotsValue2.TextColor = Color.White;
+            uiMenu.Add(uiShotsValue2);
 
-            Label uiHittingBlack2ndChanceLossLabel2 = new Label(Manager);
-            uiHittingBlack2ndChanceLossLabel2.Alignment = Alignment.MiddleRight;
-            uiHittingBlack2ndChanceLossLabel2.TextColor = Color.White;
-            uiMenu.Add(uiHittingBlack2ndChanceLossLabel2);
+            Label uiFoulsValue2 = new Label(Manager);
+            uiFoulsValue2.Alignment = Alignment.MiddleRight;
+            uiFoulsValue2.TextColor = Color.White;
+            uiMenu.Add(uiFoulsValue2);
 
             // All four banners start hidden. They share the window, so the results code is
             // expected to show the one that fits the outcome.
@@ -309,21 +309,21 @@ namespace Billiards
             uiMenu.Add(uiPlayer2WonImage);
 
             // uiResult1 holds the first player's value labels by index: 0, 1 and 2 are statistics
-            // and 3 is the win title. It is created with length 5, and only indices 0 to 3 are
+            // and 3 is the name. It is created with length 5, and only indices 0 to 3 are
             // filled here.
             uiResult1 = new Label[5];
-            uiResult1[0] = uiMoveForwardActualLabel2;
-            uiResult1[1] = uiSpinShot;
-            uiResult1[2] = uiHittingBlackBallEarlyWinLabel1;
-            uiResult1[3] = uiWinTitle;
+            uiResult1[0] = uiPottedValue1;
+            uiResult1[1] = uiShotsValue1;
+            uiResult1[2] = uiFoulsValue1;
+            uiResult1[3] = uiPlayer1Name;
 
-            // uiResult2 follows the same order as uiResult1 for the second player, with the time
+            // uiResult2 follows the same order as uiResult1 for the second player, with the name
             // label at index 3.
             uiResult2 = new Label[4];
-            uiResult2[0] = uiHittingWhiteActualLabel2;
-            uiResult2[1] = uiCuePowerLabel2;
-            uiResult2[2] = uiHittingBlack2ndChanceLossLabel2;
-            uiResult2[3] = uiTimeLabel2;
+            uiResult2[0] = uiPottedValue2;
+            uiResult2[1] = uiShotsValue2;
+            uiResult2[2] = uiFoulsValue2;
+            uiResult2[3] = uiPlayer2Name;
 
             // The close button is kept in a field and styled like the option buttons so that focus
             // highlighting behaves the same way.

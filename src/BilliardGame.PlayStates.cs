@@ -543,8 +543,8 @@ namespace Billiards
         private void TitleAnim_OutStarted(object sender, System.EventArgs e)
         {
             uiTitleImage.Focused = true;
-            var i = sender as Animatable;
-            i.Tag = true;
+            var animatable = sender as Animatable;
+            animatable.Tag = true;
         }
 
         private void InitializeCreditsUI()

@@ -29,9 +29,9 @@ namespace Billiards
             // Showing this menu by its Menu key depends on this entry matching the Name set above.
             uiMenuTable[Menu.SelectGame] = uiSelectGameMenu;
 
-			Label uiBackBottom = new Label(Manager);
-			uiBackBottom.TextColor = Color.LightSeaGreen;
-			uiSelectGameMenu.Add(uiBackBottom);
+			Label uiSelectGameTitle = new Label(Manager);
+			uiSelectGameTitle.TextColor = Color.LightSeaGreen;
+			uiSelectGameMenu.Add(uiSelectGameTitle);
 
 			uiSelectGameType = new Label(Manager);
 			uiSelectGameType.Color = Color.Transparent;

@@ -37,9 +37,9 @@ namespace Billiards
             // the Name set above.
             uiMenuTable[Menu.SelectItems] = uiSelectItemsMenu;
 
-            Label uiBackBottom = new Label(Manager);
-			uiBackBottom.TextColor = Color.LightSeaGreen;
-		    uiSelectItemsMenu.Add(uiBackBottom);
+            Label uiSelectItemsTitle = new Label(Manager);
+			uiSelectItemsTitle.TextColor = Color.LightSeaGreen;
+		    uiSelectItemsMenu.Add(uiSelectItemsTitle);
 
             uiSelectTable = new Button(Manager);
 			SelectTableColor();

@@ -80,10 +80,10 @@ namespace Billiards
         }
 
         private bool CheckGamerSignedIn(PlayerIndex playerIndex) {
-            foreach (SignedInGamer sig in Gamer.SignedInGamers) {
+            foreach (SignedInGamer gamer in Gamer.SignedInGamers) {
                 // Only a gamer signed in to Live on the pressing controller counts. That
                 // controller then becomes the active input player.
-                if (sig.IsSignedInToLive && sig.PlayerIndex == playerIndex) {
+                if (gamer.IsSignedInToLive && gamer.PlayerIndex == playerIndex) {
                     Manager.Input.ActivePlayer = playerIndex;
                     return true;
                 }
@@ -432,16 +432,15 @@ namespace Billiards
                 gamertag = profile.Gamertag;
             }
             int point = profile.Point;
-            int oldPoint = 0;
+            int level = 0;
             // The call turns the running total into a level and the points left inside that level.
-            // Despite its name, oldPoint holds the level afterwards, not a point count.
-            Statistics.GetExpLevelAndPoint(ref point, ref oldPoint);
+            Statistics.GetExpLevelAndPoint(ref point, ref level);
             // The level-up target is looked up for the current level. When the table has no entry
             // for that level, the previous level's target is used instead, so the HUD still shows
             // a figure at the top level.
             int levelUpPoint = Statistics.PointPerLevel.ContainsKey(
-                (ExpLevel)oldPoint) ? Statistics.PointPerLevel[(ExpLevel)oldPoint] :
-                Statistics.PointPerLevel[(ExpLevel)(oldPoint - 1)];
+                (ExpLevel)level) ? Statistics.PointPerLevel[(ExpLevel)level] :
+                Statistics.PointPerLevel[(ExpLevel)(level - 1)];
 
             Dictionary<GamerLabel, Label> tag;
             // The common HUD is refreshed before any player exists, and also when the profile's
@@ -453,7 +452,7 @@ namespace Billiards
                 tag[GamerLabel.ScoreValue1].Text =
                     string.Format("{0}", point.ToString() + " | " + levelUpPoint.ToString());
                 tag[GamerLabel.LevelValue1].Text =
-                    string.Format("{0}", oldPoint.ToString());
+                    string.Format("{0}", level.ToString());
                 tag[GamerLabel.TokenValue1].Text =
                     string.Format("{0}", profile.Token);
             }
@@ -471,7 +470,7 @@ namespace Billiards
                     tag[GamerLabel.ScoreValue1].Text =
                         string.Format("{0}", point.ToString() + " | " + levelUpPoint.ToString());
                     tag[GamerLabel.LevelValue1].Text =
-                        string.Format("{0}", oldPoint.ToString());
+                        string.Format("{0}", level.ToString());
                     tag[GamerLabel.TokenValue1].Text =
                         string.Format("{0}", profile.Token);
                 }
@@ -487,7 +486,7 @@ namespace Billiards
                     tag[GamerLabel.ScoreValue2].Text =
                         string.Format("{0}", point.ToString() + " | " + levelUpPoint.ToString());
                     tag[GamerLabel.LevelValue2].Text =
-                        string.Format("{0}", oldPoint.ToString());
+                        string.Format("{0}", level.ToString());
                     tag[GamerLabel.TokenValue2].Text =
                         string.Format("{0}", profile.Token);
                 }
@@ -522,17 +521,17 @@ namespace Billiards
                 string fileName = Path.Combine(Content.RootDirectory,
                     Path.Combine("Xml", "Profile.xml"));
                 ProfileCollection collection = ProfileCollection.Load(fileName);
-                bool flag = false;
+                bool found = false;
                 for (int i = 0; i < collection.Profile.Length; i++) {
                     if (collection.Profile[i].Gamertag == gamertag) {
-                        flag = true;
+                        found = true;
                         result = collection.Profile[i];
                         break;
                     }
                 }
                 // A gamertag not found in the file gets a fresh profile carrying that name. The
                 // same happens when loading throws, so a missing or bad file never stops sign-in.
-                if (!flag) {
+                if (!found) {
                     result.Gamertag = gamertag;
                     return result;
                 }

@@ -99,12 +99,12 @@ namespace Billiards
             this.uiGamerAvatar1 = new ImageBox(this.Manager);
             // Add order fixes child indices, which LoadUISettings relies on.
             this.uiCommonHud.Add(this.uiGamerAvatar1);
-            Dictionary<GamerLabel, Label> lables =
+            Dictionary<GamerLabel, Label> labels =
                         new Dictionary<GamerLabel, Label>();
             Label tag1 = new Label(this.Manager);
             tag1.TextColor = Color.LightSeaGreen;
             this.uiCommonHud.Add(tag1);
-            lables.Add(GamerLabel.Tag1, tag1);
+            labels.Add(GamerLabel.Tag1, tag1);
             Label group1 = new Label(this.Manager);
             group1.TextColor = Color.LightSeaGreen;
             // The Animatable kept in Tag loops the text colour from LightSeaGreen through Ivory
@@ -112,29 +112,29 @@ namespace Billiards
             group1.Tag = new Animatable(group1, Color.LightSeaGreen, Color.Ivory,
                         Color.LightSeaGreen, AnimatableMode.Loop, 0);
             this.uiCommonHud.Add(group1);
-            lables.Add(GamerLabel.Group1, group1);
+            labels.Add(GamerLabel.Group1, group1);
             Label score1 = new Label(this.Manager);
             this.uiCommonHud.Add(score1);
-            lables.Add(GamerLabel.Score1, score1);
+            labels.Add(GamerLabel.Score1, score1);
             Label scoreValue1 = new Label(this.Manager);
             this.uiCommonHud.Add(scoreValue1);
-            lables.Add(GamerLabel.ScoreValue1, scoreValue1);
+            labels.Add(GamerLabel.ScoreValue1, scoreValue1);
             Label level1 = new Label(this.Manager);
             this.uiCommonHud.Add(level1);
-            lables.Add(GamerLabel.Level1, level1);
+            labels.Add(GamerLabel.Level1, level1);
             Label levelValue1 = new Label(this.Manager);
             this.uiCommonHud.Add(levelValue1);
-            lables.Add(GamerLabel.LevelValue1, levelValue1);
+            labels.Add(GamerLabel.LevelValue1, levelValue1);
             Label token1 = new Label(this.Manager);
             this.uiCommonHud.Add(token1);
-            lables.Add(GamerLabel.Token1, token1);
+            labels.Add(GamerLabel.Token1, token1);
             Label tokenValue1 = new Label(this.Manager);
             this.uiCommonHud.Add(tokenValue1);
-            lables.Add(GamerLabel.TokenValue1, tokenValue1);
+            labels.Add(GamerLabel.TokenValue1, tokenValue1);
 
             // Callers find labels through this dictionary in Tag by GamerLabel. Each key is added
             // once; a repeated key would make Add throw.
-            this.uiCommonHud.Tag = lables;
+            this.uiCommonHud.Tag = labels;
         }
 
         void InitializeNeoforceGameHud()
@@ -142,7 +142,7 @@ namespace Billiards
             this.uiGameHud = new MainMenu(this.Manager);
             this.uiGameHud.Visible = false;
             this.Manager.Add(this.uiGameHud);
-            Dictionary<GamerLabel, Label> lables =
+            Dictionary<GamerLabel, Label> labels =
                         new Dictionary<GamerLabel, Label>();
 
             // The same field as the common HUD avatar is assigned here, so whichever HUD is built
@@ -154,31 +154,31 @@ namespace Billiards
             tag1.Tag = new Animatable(tag1, Color.LightSeaGreen, Color.Ivory,
                         Color.LightSeaGreen, AnimatableMode.Loop, 0);
             this.uiGameHud.Add(tag1);
-            lables.Add(GamerLabel.Tag1, tag1);
+            labels.Add(GamerLabel.Tag1, tag1);
             Label group1 = new Label(this.Manager);
             group1.TextColor = Color.LightSeaGreen;
             group1.Tag = new Animatable(group1, Color.LightSeaGreen, Color.Ivory,
                         Color.LightSeaGreen, AnimatableMode.Loop, 0);
             this.uiGameHud.Add(group1);
-            lables.Add(GamerLabel.Group1, group1);
+            labels.Add(GamerLabel.Group1, group1);
             Label score1 = new Label(this.Manager);
             this.uiGameHud.Add(score1);
-            lables.Add(GamerLabel.Score1, score1);
+            labels.Add(GamerLabel.Score1, score1);
             Label scoreValue1 = new Label(this.Manager);
             this.uiGameHud.Add(scoreValue1);
-            lables.Add(GamerLabel.ScoreValue1, scoreValue1);
+            labels.Add(GamerLabel.ScoreValue1, scoreValue1);
             Label level1 = new Label(this.Manager);
             this.uiGameHud.Add(level1);
-            lables.Add(GamerLabel.Level1, level1);
+            labels.Add(GamerLabel.Level1, level1);
             Label levelValue1 = new Label(this.Manager);
             this.uiGameHud.Add(levelValue1);
-            lables.Add(GamerLabel.LevelValue1, levelValue1);
+            labels.Add(GamerLabel.LevelValue1, levelValue1);
             Label token1 = new Label(this.Manager);
             this.uiGameHud.Add(token1);
-            lables.Add(GamerLabel.Token1, token1);
+            labels.Add(GamerLabel.Token1, token1);
             Label tokenValue1 = new Label(this.Manager);
             this.uiGameHud.Add(tokenValue1);
-            lables.Add(GamerLabel.TokenValue1, tokenValue1);
+            labels.Add(GamerLabel.TokenValue1, tokenValue1);
 
             // The second player's controls follow all of the first player's, in the same order,
             // matching the layout's child order.
@@ -189,34 +189,34 @@ namespace Billiards
             tag2.Tag = new Animatable(tag2, Color.LightSeaGreen, Color.Ivory,
                         Color.LightSeaGreen, AnimatableMode.Loop, 0);
             this.uiGameHud.Add(tag2);
-            lables.Add(GamerLabel.Tag2, tag2);
+            labels.Add(GamerLabel.Tag2, tag2);
             Label group2 = new Label(this.Manager);
             group2.TextColor = Color.LightSeaGreen;
             group2.Tag = new Animatable(group2, Color.LightSeaGreen, Color.Ivory,
                         Color.LightSeaGreen, AnimatableMode.Loop, 0);
             this.uiGameHud.Add(group2);
-            lables.Add(GamerLabel.Group2, group2);
+            labels.Add(GamerLabel.Group2, group2);
             Label score2 = new Label(this.Manager);
             this.uiGameHud.Add(score2);
-            lables.Add(GamerLabel.Score2, score2);
+            labels.Add(GamerLabel.Score2, score2);
             Label scoreValue2 = new Label(this.Manager);
             this.uiGameHud.Add(scoreValue2);
-            lables.Add(GamerLabel.ScoreValue2, scoreValue2);
+            labels.Add(GamerLabel.ScoreValue2, scoreValue2);
             Label level2 = new Label(this.Manager);
             this.uiGameHud.Add(level2);
-            lables.Add(GamerLabel.Level2, level2);
+            labels.Add(GamerLabel.Level2, level2);
             Label levelValue2 = new Label(this.Manager);
             this.uiGameHud.Add(levelValue2);
-            lables.Add(GamerLabel.LevelValue2, levelValue2);
+            labels.Add(GamerLabel.LevelValue2, levelValue2);
             Label token2 = new Label(this.Manager);
             this.uiGameHud.Add(token2);
-            lables.Add(GamerLabel.Token2, token2);
+            labels.Add(GamerLabel.Token2, token2);
             Label tokenValue2 = new Label(this.Manager);
             this.uiGameHud.Add(tokenValue2);
-            lables.Add(GamerLabel.TokenValue2, tokenValue2);
+            labels.Add(GamerLabel.TokenValue2, tokenValue2);
 
             // Holds both players' labels, keyed by GamerLabel.
-            this.uiGameHud.Tag = lables;
+            this.uiGameHud.Tag = labels;
         }
 
         #endregion

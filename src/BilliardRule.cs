@@ -85,16 +85,16 @@ namespace Billiards
                         if (game.GetTurnPlayer().PlayerType != PlayerType.Human)
                             grp = grp == BallGroup.Solids ? BallGroup.Stripes : BallGroup.Solids;
                         Nationality nat = grp == BallGroup.Solids ? BilliardBall.FlagSolid : BilliardBall.FlagStripe;
-                        string og = grp.ToString().ToUpper(); // Options Group
+                        string groupName = grp.ToString().ToUpper();
                         if (game.ItemsConfiguration.BallType == BallType.YellowAndRed)
                         {
-                            og = grp == BallGroup.Solids ? "YELLOW" : "RED";
+                            groupName = grp == BallGroup.Solids ? "YELLOW" : "RED";
                             // For yellow and red balls the colour name replaces the group, with a
                             // nationality suffix only when a flag is known.
-                            og += Nationality.None != nat ? " (" + nat.ToString().ToUpper() + ")" : string.Empty;
+                            groupName += Nationality.None != nat ? " (" + nat.ToString().ToUpper() + ")" : string.Empty;
                         }
 
-                        game.ShowMessage(FontSize.Heading2, "YOU HAVE YOUR GROUP AS {0}.", og);
+                        game.ShowMessage(FontSize.Heading2, "YOU HAVE YOUR GROUP AS {0}.", groupName);
                     }
                     break;
 
@@ -115,17 +115,17 @@ namespace Billiards
                     break;
 
                 case Message.REQUEST_CHANGE_TURN:
-                    RuleTurnStatus ruleturnStatus = game.RuleTurnStatus;
+                    RuleTurnStatus nextTurnStatus = game.RuleTurnStatus;
                     // The turn player index is advanced on a local copy that is never stored back
                     // to the game here.
-                    ruleturnStatus.TurnPlayerIndex = game.NextTurnPlayerIndex;
-                    Player player = game.Players[ruleturnStatus.TurnPlayerIndex];
+                    nextTurnStatus.TurnPlayerIndex = game.NextTurnPlayerIndex;
+                    Player player = game.Players[nextTurnStatus.TurnPlayerIndex];
 
-                    if (ruleturnStatus.Status == MatchStatusType.None)
+                    if (nextTurnStatus.Status == MatchStatusType.None)
                     {
                         if (player.PlayerType == PlayerType.Human)
                         {
-                            if (ruleturnStatus.MatchState == MatchStateType.Break)
+                            if (nextTurnStatus.MatchState == MatchStateType.Break)
                             {
                                 game.ShowMessage(FontSize.Heading2, "IT'S YOU TO BREAK.");
                             }
@@ -140,9 +140,9 @@ namespace Billiards
                         {
                             // Inside the None branch the Foul bit is always clear, so this test
                             // always passes.
-                            if ((ruleturnStatus.Status & MatchStatusType.Foul) == 0)
+                            if ((nextTurnStatus.Status & MatchStatusType.Foul) == 0)
                             {
-                                if (ruleturnStatus.MatchState == MatchStateType.Break)
+                                if (nextTurnStatus.MatchState == MatchStateType.Break)
                                 {
                                     game.ShowMessage(FontSize.Heading2, "IT'S OPPONENT TO BREAK.");
                                 }

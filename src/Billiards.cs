@@ -386,13 +386,13 @@ namespace Billiards
 
                 // The invert settings flip the sign of the aim and zoom input. Horizontal input is
                 // negated by default, and vertical input is negated only when inverted.
-                float invertedXY = Profile.InvertHorizontal ? distanceScalar : -distanceScalar;
-                float invertedYY = Profile.InvertVertical ? -distanceScalar : distanceScalar;
-                shot.Heading += ThumbSticks.Right.X * invertedXY * 0.2f;
+                float invertedX = Profile.InvertHorizontal ? distanceScalar : -distanceScalar;
+                float invertedY = Profile.InvertVertical ? -distanceScalar : distanceScalar;
+                shot.Heading += ThumbSticks.Right.X * invertedX * 0.2f;
 
                 if (ThumbSticks.Right.Y != 0.0f)
                 {
-                    ZoomFactor += ThumbSticks.Right.Y * invertedYY;
+                    ZoomFactor += ThumbSticks.Right.Y * invertedY;
                     ZoomFactor = MathHelper.Clamp(ZoomFactor, 0, MAX_ZOOM);
                 }
 

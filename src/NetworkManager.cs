@@ -128,9 +128,9 @@ namespace Billiards
             if (sessionComponent != null)
                 return;
 
-            ProfileSignInResult profile = new ProfileSignInResult(SessionType);
+            ProfileSignInResult signInResult = new ProfileSignInResult(SessionType);
             
-            QuickStartResponse findSessions = new QuickStartResponse(profile,
+            QuickStartResponse findSessions = new QuickStartResponse(signInResult,
                 SessionType, MaxGamers);
 
             findSessions.OperationCompleted += HandleFindSessions;
@@ -149,10 +149,10 @@ namespace Billiards
 
                 IAsyncResult result = NetworkSession.BeginJoin(availableSession, null, null);
 
-                QuickStartResponse find = new QuickStartResponse(result, SessionType, playerCount);
+                QuickStartResponse join = new QuickStartResponse(result, SessionType, playerCount);
 
-                find.OperationCompleted += HandleSessionJoined;
-                AddResponse(find);
+                join.OperationCompleted += HandleSessionJoined;
+                AddResponse(join);
             }
             catch(Exception e)
             {
@@ -180,7 +180,7 @@ namespace Billiards
                 // Local gamer id goes in slot 0 for the host and slot 1 for a joining client.
                 byte localGamer = networkSession.LocalGamers.FirstOrDefault().Id;
 
-                byte[] player1 = new byte[4]
+                byte[] localGamerIDs = new byte[4]
                     {
                         isHost ? localGamer : (byte)0,
                         isHost ? (byte)0 : localGamer,
@@ -194,7 +194,7 @@ namespace Billiards
 
                 // Opponent id sits in the slot opposite to the local one, so both sides see the
                 // host in slot 0.
-                byte[] player2 = new byte[4]
+                byte[] networkGamerIDs = new byte[4]
                     {
                         isHost ? 
                             (byte)0 
@@ -206,7 +206,7 @@ namespace Billiards
                         (byte)0
                     };
 
-                BilliardGame.Instance.HandleSessionCreated(player1, player2, isHost);
+                BilliardGame.Instance.HandleSessionCreated(localGamerIDs, networkGamerIDs, isHost);
             }
             catch (Exception e)
             {
@@ -276,9 +276,9 @@ namespace Billiards
                 IAsyncResult result = NetworkSession.BeginCreate(
                     e.SessionType, gamers, e.PlayerCount, 0, null, null, null);
 
-                QuickStartResponse find = new QuickStartResponse(result, e.SessionType, e.PlayerCount);
-                find.OperationCompleted += HandleSessionCreated;
-                AddResponse(find);
+                QuickStartResponse create = new QuickStartResponse(result, e.SessionType, e.PlayerCount);
+                create.OperationCompleted += HandleSessionCreated;
+                AddResponse(create);
 
 
                 BilliardGame.Instance.OnNotify(Message.NETWORK_BUSY, 0, 0);
@@ -326,11 +326,11 @@ namespace Billiards
                 IAsyncResult result = NetworkSession.BeginJoinInvited(
                     gamers, null, null);
 
-                QuickStartResponse find = 
+                QuickStartResponse join = 
                     new QuickStartResponse(result, NetworkSessionType.PlayerMatch, MaxGamers);
 
-                find.OperationCompleted += HandleInviteAccepted;
-                AddResponse(find);
+                join.OperationCompleted += HandleInviteAccepted;
+                AddResponse(join);
             }
             catch (Exception ex)
             {

@@ -262,8 +262,8 @@ namespace Billiards
             if (Profile == null)
                 Profile = new Profile[] { };
 
-            foreach (Profile i in Profile)
-                xml.Root.Add(SaveProfile(i));
+            foreach (Profile item in Profile)
+                xml.Root.Add(SaveProfile(item));
 
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -287,7 +287,7 @@ namespace Billiards
     {
         public int[] HitSkill;
         public int[] PotSkill;
-        public int[] nextShotSkillField;
+        public int[] NextShotSkill;
 
         /// <summary>
         /// All three arrays must be non-null, because their Length is read without a check.
@@ -298,7 +298,7 @@ namespace Billiards
 
             temp.HitSkill = new int[HitSkill.Length];
             temp.PotSkill = new int[PotSkill.Length];
-            temp.nextShotSkillField = new int[nextShotSkillField.Length];
+            temp.NextShotSkill = new int[NextShotSkill.Length];
 
             for (int i = 0; i < HitSkill.Length; ++i)
                 temp.HitSkill[i] = HitSkill[i];
@@ -306,8 +306,8 @@ namespace Billiards
             for (int i = 0; i < PotSkill.Length; ++i)
                 temp.PotSkill[i] = PotSkill[i];
 
-            for (int i = 0; i < nextShotSkillField.Length; ++i)
-                temp.nextShotSkillField[i] = nextShotSkillField[i];            
+            for (int i = 0; i < NextShotSkill.Length; ++i)
+                temp.NextShotSkill[i] = NextShotSkill[i];            
 
             return temp;
         }

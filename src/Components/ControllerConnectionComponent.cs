@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Input;
 namespace Billiards.Components
 {
     /// <summary>
-    /// PlayerIndexEventArgs class defines an object with the
+    /// PlayerEventArg class defines an object with the
     /// PlayerIndex data for a Gamepad connected or disconnected event.
     /// </summary>
     public class PlayerEventArg : System.EventArgs
@@ -31,14 +31,14 @@ namespace Billiards.Components
     public class ControllerConnectionComponent : GameComponent
     {
         /// <summary>
-        /// The ConnectionState enum defines the game's states.
+        /// The ConnectionState enum defines the controller's states.
         /// </summary>
         public enum ConnectionState { Connected, Disconnected }
 
-        private ConnectionState gameState;
+        private ConnectionState connectionState;
         public ConnectionState State
         {
-            get { return gameState; }
+            get { return connectionState; }
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Billiards.Components
 
         public override void Initialize()
         {
-            gameState = ConnectionState.Disconnected;
+            connectionState = ConnectionState.Disconnected;
             // One slot for each of the four PlayerIndex values, seeded with the current state so
             // pads already present raise no Connected event.
             activeControllers = new bool[4];

@@ -18,33 +18,33 @@ namespace Billiards.Base.Math
         {
             Vector3 result = new Vector3();
 
-            float[] partValue = new float[ORDER];
-            float exp = 0.0f;
-            float[] meValue = new float[ORDER];
+            float[] monomials = new float[ORDER];
+            float exponent = 0.0f;
+            float[] basisTimesVector = new float[ORDER];
 
-            // partValue holds the powers t^(ORDER-1) .. t^0, highest first; for ORDER 2 that is
+            // monomials holds the powers t^(ORDER-1) .. t^0, highest first; for ORDER 2 that is
             // (t, 1).
             for (uint i = 0; i < ORDER; i++)
             {
-                exp = ORDER - (float)i - 1;
-                partValue[i] = (float)System.Math.Pow(value, exp);
+                exponent = ORDER - (float)i - 1;
+                monomials[i] = (float)System.Math.Pow(value, exponent);
             }
 
             for (uint i = 0; i < ORDER; i++)
             {
-                meValue[i] = 0.0f;
+                basisTimesVector[i] = 0.0f;
                 for (uint j = 0; j < ORDER; j++)
                 {
                     // Row vector of powers times column i of the basis matrix gives the weight of
                     // control point i.
-                    meValue[i] += partValue[j] * basisMatrix[j, i];
+                    basisTimesVector[i] += monomials[j] * basisMatrix[j, i];
                 }
 
                 // W scales each point's contribution; the result is not divided by the sum of
                 // weights.
-                result.X += meValue[i] * controlPoints[i].W * controlPoints[i].X;
-                result.Y += meValue[i] * controlPoints[i].W * controlPoints[i].Y;
-                result.Z += meValue[i] * controlPoints[i].W * controlPoints[i].Z;
+                result.X += basisTimesVector[i] * controlPoints[i].W * controlPoints[i].X;
+                result.Y += basisTimesVector[i] * controlPoints[i].W * controlPoints[i].Y;
+                result.Z += basisTimesVector[i] * controlPoints[i].W * controlPoints[i].Z;
 
             }
 
@@ -59,37 +59,37 @@ namespace Billiards.Base.Math
         {
             Vector3 result = new Vector3();
 
-            float[] partValue = new float[ORDER];
-            float exp = 0.0f;
-            float[] meValue = new float[ORDER];
+            float[] derivs = new float[ORDER];
+            float exponent = 0.0f;
+            float[] dBasisTimesVector = new float[ORDER];
 
             for (uint i = 0; i < ORDER; i++)
             {
-                exp = ORDER - (float)i - 1;
+                exponent = ORDER - (float)i - 1;
                 // The constant term has exponent 0, so its derivative is zero rather than 0 *
                 // t^-1.
-                if (exp > 0)
+                if (exponent > 0)
                 {
-                    partValue[i] = exp * (float)System.Math.Pow(value, exp - 1);
+                    derivs[i] = exponent * (float)System.Math.Pow(value, exponent - 1);
 
                 }
                 else
                 {
-                    partValue[i] = 0.0f;
+                    derivs[i] = 0.0f;
                 }
             }
 
             for (uint i = 0; i < ORDER; i++)
             {
-                meValue[i] = 0.0f;
+                dBasisTimesVector[i] = 0.0f;
                 for (uint j = 0; j < ORDER; j++)
                 {
-                    meValue[i] += partValue[j] * basisMatrix[j, i];
+                    dBasisTimesVector[i] += derivs[j] * basisMatrix[j, i];
                 }
 
-                result.X += meValue[i] * controlPoints[i].W * controlPoints[i].X;
-                result.Y += meValue[i] * controlPoints[i].W * controlPoints[i].Y;
-                result.Z += meValue[i] * controlPoints[i].W * controlPoints[i].Z;
+                result.X += dBasisTimesVector[i] * controlPoints[i].W * controlPoints[i].X;
+                result.Y += dBasisTimesVector[i] * controlPoints[i].W * controlPoints[i].Y;
+                result.Z += dBasisTimesVector[i] * controlPoints[i].W * controlPoints[i].Z;
             }
 
             
