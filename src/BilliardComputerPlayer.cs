@@ -481,6 +481,8 @@ namespace Billiards
                         success = true;
                         break;
                     }
+                    // The test's arguments do not depend on bid, so one run answers for them all.
+                    break;
                 }
 
                 if (success) break;
